@@ -49,6 +49,9 @@ public class Dinosaur : MonoBehaviour {
 	private GameObject attackTarget, closestEnemy;
 	private float hurt, scared;
 	
+	// Enemies take their index in a lair's enemies array; a saved end boss comes back by -1
+	public enum DinoType { BossMid = -2, BossEnd = -1 }
+
 	// Pseudo-blackboard variables
 	public POI targetStation;
 	public bool targetLeft;

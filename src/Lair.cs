@@ -110,7 +110,7 @@ public class Lair : MonoBehaviour {
 		GameObject boss;
 		boss = Instantiate(strongest ? endBossPrefab : midBossPrefab, transform.position, Quaternion.identity, Controllers.gameController.bossesContainer.transform);
 		boss.transform.position = new Vector3(transform.position.x, transform.position.y + 0.6f, 0);
-		boss.GetComponent<Dinosaur>().type = strongest ? Dinosaur.DinoType.BossEnd : Dinosaur.DinoType.BossMid;
+		boss.GetComponent<Dinosaur>().type = (int)(strongest ? Dinosaur.DinoType.BossEnd : Dinosaur.DinoType.BossMid);
 		return boss;
 	}
 
@@ -123,7 +123,7 @@ public class Lair : MonoBehaviour {
 			// Each new enemy gets a higher sorting order, so later spawns are drawn above earlier
 			// ones.
 			dinoSprite.sortingOrder = ++Controllers.gameController.enemyCounter;
-			enemy.GetComponent<Dinosaur>().type = (Dinosaur.DinoType)i;
+			enemy.GetComponent<Dinosaur>().type = (int)(Dinosaur.DinoType)i;
 			return enemy;
 		} else {
 			return null;

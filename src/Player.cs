@@ -524,7 +524,7 @@ public class Player: MonoBehaviour
     {
         // A gift needs an activity showing, which CloseToNPC sets only when the NPC wants
         // something the inventory has.
-        if(npcClose != null && inputController.Vertical() > 0 && uiController.currentActivity != Activity.None)
+        if(npcClose != null && inputController.Vertical() > 0 && uiController.currentActivity != Activity.Nothing)
         {
             if (npcClose.CompareTag("Hero"))
             {

@@ -6,6 +6,9 @@ using UnityEngine;
 /// </summary>
 [System.Serializable]
 public struct SaveAchievements {
+    // Indices as SettingsController.SteamAchievement maps them
+    public enum AchievementCodes { destroy10trees = 6, destroy30trees = 7, destroy75trees = 8 }
+
    // Story achievements
     public bool collect20wood;
     public bool collect50wood;

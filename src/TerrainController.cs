@@ -274,7 +274,7 @@ public class TerrainController : Controller
     }
 
     // Clean POIs from index set, leaving an empty isle between resources
-    public void CleanFromIndex(int i, int size) {        
+    public void CleanFromIndex(int i, int size = 1) {        
         foreach(Transform poi in pois.transform) {
             POI thisPOI = poi.gameObject.GetComponent<POI>();
             if(thisPOI.index >= i && thisPOI.index < i + size) {

@@ -385,7 +385,7 @@ public class UIController : Controller
         StartCoroutine(FadingTextBottom(message, time));
     }
 
-    public void Pointer(GameObject target, GameObject source = null)
+    public void Pointer(GameObject target = null, GameObject source = null)
     {
         // A null target hides both arrows at once, because Update stops changing them while the
         // target is null.

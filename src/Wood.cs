@@ -1,6 +1,7 @@
 using UnityEngine;
 using DG.Tweening;
 using System.Collections;
+using SA = SaveAchievements;
 
 /// <summary>
 /// Grows through the sprites in images, with value as its 1-based stage; at the last stage it bears

@@ -1,0 +1,138 @@
+// The start: does the engine player's part. Registers the four scenes in build order, loads the
+// splash, runs frames in simulated time and feeds input from a script. No game logic.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class Runner
+{
+    public const float Step = 0.02f;
+    public bool quit;
+
+    public Runner(int? seed = null, string prefs = null)
+    {
+        if (seed.HasValue) UnityEngine.Random.InitState(seed.Value);
+        if (prefs != null) PlayerPrefs.FilePath = prefs;
+        // Layers of src/Layers.cs: built-in names at 0, 1, 2, 4, 5, the others from 8 on.
+        var names = typeof(Layers).GetFields().Select(f => (string)f.GetValue(null)).ToList();
+        LayerMask.Register(names.Take(5), names.Skip(5));
+        Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1;
+        Time.fixedDeltaTime = Step;
+        UnityEngine.Input.Reset();
+        UnityEngine.Input.joysticks = new[] { "" };
+        Steamworks.Callback<Steamworks.GameOverlayActivated_t>.Clear();
+        Scenes.Register();
+        SceneManager.LoadScene(0);
+    }
+
+    public void Frame()
+    {
+        SceneManager.LoadPending();
+        Simulation.Frame(Step);
+    }
+
+    /// <summary>Runs frames until the given simulated seconds since the start (unscaled).</summary>
+    public void RunUntil(float seconds)
+    {
+        while (!quit && Time.unscaledTime + Step / 2 < seconds) Frame();
+    }
+
+    public void RunFor(float seconds) => RunUntil(Time.unscaledTime + seconds);
+
+    /// <summary>One input line: "&lt;seconds&gt; &lt;command&gt; [args]".</summary>
+    public void Run(TextReader input, float margin = 5f)
+    {
+        string line;
+        while (!quit && (line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            var parts = line.Split(' ', 2);
+            RunUntil(float.Parse(parts[0], CultureInfo.InvariantCulture));
+            if (parts.Length > 1) Command(parts[1]);
+        }
+        if (!quit) RunFor(margin);
+    }
+
+    public void Command(string command)
+    {
+        var a = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        float F(int i) => float.Parse(a[i], CultureInfo.InvariantCulture);
+        switch (a[0])
+        {
+            case "hold": UnityEngine.Input.SetButton(a[1], true); break;
+            case "release": UnityEngine.Input.SetButton(a[1], false); break;
+            case "axis": UnityEngine.Input.SetAxis(a[1], F(2)); break;
+            case "mouse": UnityEngine.Input.mousePosition = new Vector3(F(1), F(2)); break;
+            case "click": Find<Button>(a[1])?.Click(); break;
+            case "slider": { var s = Find<Slider>(a[1]); if (s != null) s.value = F(2); break; }
+            case "toggle": { var t = Find<Toggle>(a[1]); if (t != null) t.isOn = a[2] == "on"; break; }
+            case "plug": UnityEngine.Input.joysticks = new[] { "Gamepad" }; break;
+            case "unplug": UnityEngine.Input.joysticks = new[] { "" }; break;
+            case "overlay": Steamworks.Callback<Steamworks.GameOverlayActivated_t>.Deliver(new Steamworks.GameOverlayActivated_t { m_bActive = 1 }); break;
+            case "dump": Simulation.Print(Dump()); break;
+            case "quit": quit = true; break;
+            default: Simulation.Print("unknown command: " + command); break;
+        }
+    }
+
+    static T Find<T>(string name) where T : Component
+    {
+        var found = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.name == name);
+        if (found == null) Simulation.Print("no active " + typeof(T).Name + " named " + name);
+        return found;
+    }
+
+    static int Children(GameObject go) => go == null ? 0 : go.transform.childCount;
+
+    /// <summary>The state of the running scene, for a person or a test to read.</summary>
+    public string Dump()
+    {
+        var sb = new StringBuilder("dump: scene " + SceneManager.GetActiveScene().buildIndex + ", time " + Time.time.ToString("F2", CultureInfo.InvariantCulture));
+        var player = UnityEngine.Object.FindObjectOfType<Player>();
+        if (player != null) sb.Append($"\n  player at {player.transform.position}, stamina {player.stamina:F1}");
+        var inventory = Controllers.inventoryController;
+        if (inventory != null && inventory) sb.Append($"\n  inventory: rocks {inventory.Rocks()}, woods {inventory.Woods()}, fruits {inventory.Fruits()}");
+        var game = Controllers.gameController;
+        if (game != null && game)
+            sb.Append($"\n  cavemen {Children(game.cavemenContainer)}, enemies {Children(game.enemiesContainer)}, bosses {Children(game.bossesContainer)}, campfires {UnityEngine.Object.FindObjectsOfType<Campfire>().Length}, arnold {(game.arnold != null ? "yes" : "no")}, pet {(game.pet != null ? "yes" : "no")}");
+        var terrain = Controllers.terrainController;
+        if (terrain != null && terrain && terrain.pois != null)
+        {
+            var types = terrain.pois.GetComponentsInChildren<POI>().GroupBy(p => p.type).OrderBy(g => g.Key).Select(g => g.Key + " " + g.Count());
+            sb.Append("\n  POIs: " + string.Join(", ", types) + "; seed " + terrain.seed.ToString(CultureInfo.InvariantCulture));
+        }
+        var settings = Controllers.settingsController ?? MenuControllers.settingsController;
+        if (settings != null && settings)
+        {
+            var unlocked = typeof(SaveAchievements).GetFields().Where(f => f.FieldType == typeof(bool) && (bool)f.GetValue(settings.achievements)).Select(f => f.Name);
+            sb.Append("\n  achievements: " + string.Join(" ", unlocked));
+        }
+        sb.Append("\n  prefs: " + string.Join(" ", PlayerPrefs.Keys.OrderBy(k => k)));
+        return sb.ToString();
+    }
+}
+
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        int? seed = null;
+        string prefs = null;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--seed") seed = int.Parse(args[++i]);
+            else if (args[i] == "--prefs") prefs = args[++i];
+        }
+        var runner = new Runner(seed, prefs);
+        runner.Run(Console.In);
+    }
+}
