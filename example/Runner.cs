@@ -27,7 +27,6 @@ public class Runner
         Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1;
         Time.fixedDeltaTime = Step;
         UnityEngine.Input.Reset();
-        UnityEngine.Input.joysticks = new[] { "" };
         Steamworks.Callback<Steamworks.GameOverlayActivated_t>.Clear();
         Scenes.Register();
         SceneManager.LoadScene(0);
@@ -76,7 +75,7 @@ public class Runner
             case "slider": { var s = Find<Slider>(a[1]); if (s != null) s.value = F(2); break; }
             case "toggle": { var t = Find<Toggle>(a[1]); if (t != null) t.isOn = a[2] == "on"; break; }
             case "plug": UnityEngine.Input.joysticks = new[] { "Gamepad" }; break;
-            case "unplug": UnityEngine.Input.joysticks = new[] { "" }; break;
+            case "unplug": UnityEngine.Input.joysticks = new string[0]; break;
             case "overlay": Steamworks.Callback<Steamworks.GameOverlayActivated_t>.Deliver(new Steamworks.GameOverlayActivated_t { m_bActive = 1 }); break;
             case "dump": Simulation.Print(Dump()); break;
             case "quit": quit = true; break;

@@ -278,11 +278,11 @@ public class Dinosaur : MonoBehaviour {
 		animator.SetBool("isWalk", false);
 		animator.SetBool("isRun", false);
 		yield return new WaitForSeconds(pauseMin);
-		Controllers.gameController.BossArrived();
+		Controllers.gameController.BossArrived(true);
 		animator.SetTrigger("doAttack");
 		// BossHasKilled fires 0.1 s before the measured clip length runs out.
 		yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length - 0.1f);
-		Controllers.gameController.BossHasKilled();
+		Controllers.gameController.BossHasKilled(true);
 		yield return new WaitForSeconds(0.1f);
 		target = shouldArriveX + 15f;
 		spriteRenderer.flipX = target < transform.position.x;
@@ -293,7 +293,7 @@ public class Dinosaur : MonoBehaviour {
 		}
 		// Needs targetStation, which only a Boss keeps from Awake.
 		transform.position = new Vector2(targetStation.transform.position.x, targetStation.transform.position.y + 1f);
-		Controllers.gameController.BossLeft();
+		Controllers.gameController.BossLeft(true);
 		// Resetting the sentinel turns ShouldArrive false.
 		shouldArriveX = initShouldArriveX;
 	}

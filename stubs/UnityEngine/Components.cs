@@ -191,6 +191,8 @@ namespace UnityEngine
             if (!gameObject.activeInHierarchy) return;
             Hook();
             var e = EventName(name);
+            // A trigger set again while its state still plays does not restart it.
+            if (queued.Any(q => q.message == e + "Complete")) return;
             Simulation.Send(gameObject, e + "Anim", null);
             queued.Add((Time.time + stateLength, e + "Complete"));
         }

@@ -1,5 +1,5 @@
-// Stand-in for the engine's 2D physics: bodies, colliders and queries. The stepping and contacts
-// live in Physics2D.Step, called each fixed step.
+// Stand-in for the engine's 2D physics: bodies, colliders and the types the scripts see. The
+// stepping, contacts and queries live in Physics2DWorld.cs (Physics2D.Step, called each fixed step).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +28,12 @@ namespace UnityEngine
         public bool simulated = true, freezeRotation;
         internal bool sleeping;
         internal Vector2 force;
+        // Step state: the body's colliders, how far it moved, its velocity at impact, ground contact.
+        [NonSerialized] internal List<Shape2D> shapes = new List<Shape2D>();
+        [NonSerialized] internal Vector2 moved, hit;
+        [NonSerialized] internal bool grounded;
+        [NonSerialized] internal float reach;
+        public Rigidbody2D() => Physics2D.registered.Add(this);
         public bool isKinematic { get => bodyType != RigidbodyType2D.Dynamic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = value; }
         public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
@@ -36,7 +42,7 @@ namespace UnityEngine
             if (mode == ForceMode2D.Impulse) velocity += f / mass; else force += f;
         }
         public void MovePosition(Vector2 p) => transform.position = p;
-        public void Sleep() { sleeping = true; velocity = Vector2.zero; }
+        public void Sleep() { sleeping = true; velocity = force = Vector2.zero; }
         public void WakeUp() => sleeping = false;
         public bool IsSleeping() => sleeping;
     }
@@ -46,6 +52,8 @@ namespace UnityEngine
         public bool isTrigger;
         public Vector2 offset;
         public PhysicsMaterial2D sharedMaterial;
+        [NonSerialized] internal Shape2D shape;
+        protected Collider2D() => Physics2D.registered.Add(this);
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         public bool IsTouchingLayers(int layerMask = -1) => Physics2D.IsTouchingLayers(this, layerMask);
         public ColliderDistance2D Distance(Collider2D other) => Physics2D.Distance(this, other);
