@@ -24,6 +24,11 @@ public class Runner
         // Layers of src/Layers.cs: built-in names at 0, 1, 2, 4, 5, the others from 8 on.
         var names = typeof(Layers).GetFields().Select(f => (string)f.GetValue(null)).ToList();
         LayerMask.Register(names.Take(5), names.Skip(5));
+        // The layer collision matrix: inventory items meet only each other and the basket;
+        // enemies pass through each other.
+        int inventory = LayerMask.NameToLayer(Layers.Inventory), enemy = LayerMask.NameToLayer(Layers.Enemy);
+        for (int l = 0; l < 32; l++) Physics2D.IgnoreLayerCollision(inventory, l, l != inventory);
+        Physics2D.IgnoreLayerCollision(enemy, enemy);
         Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1;
         Time.fixedDeltaTime = Step;
         UnityEngine.Input.Reset();
