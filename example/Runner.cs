@@ -104,18 +104,18 @@ public class Runner
         var player = UnityEngine.Object.FindObjectOfType<Player>();
         if (player != null) sb.Append($"\n  player at {player.transform.position}, stamina {player.stamina:F1}");
         var inventory = Controllers.inventoryController;
-        if (inventory != null && inventory) sb.Append($"\n  inventory: rocks {inventory.Rocks()}, woods {inventory.Woods()}, fruits {inventory.Fruits()}");
+        if (inventory) sb.Append($"\n  inventory: rocks {inventory.Rocks()}, woods {inventory.Woods()}, fruits {inventory.Fruits()}");
         var game = Controllers.gameController;
-        if (game != null && game)
+        if (game)
             sb.Append($"\n  cavemen {Children(game.cavemenContainer)}, enemies {Children(game.enemiesContainer)}, bosses {Children(game.bossesContainer)}, campfires {UnityEngine.Object.FindObjectsOfType<Campfire>().Length}, arnold {(game.arnold != null ? "yes" : "no")}, pet {(game.pet != null ? "yes" : "no")}");
         var terrain = Controllers.terrainController;
-        if (terrain != null && terrain && terrain.pois != null)
+        if (terrain && terrain.pois != null)
         {
             var types = terrain.pois.GetComponentsInChildren<POI>().GroupBy(p => p.type).OrderBy(g => g.Key).Select(g => g.Key + " " + g.Count());
             sb.Append("\n  POIs: " + string.Join(", ", types) + "; seed " + terrain.seed.ToString(CultureInfo.InvariantCulture));
         }
-        var settings = Controllers.settingsController ?? MenuControllers.settingsController;
-        if (settings != null && settings)
+        var settings = Controllers.settingsController ? Controllers.settingsController : MenuControllers.settingsController;
+        if (settings)
         {
             var unlocked = typeof(SaveAchievements).GetFields().Where(f => f.FieldType == typeof(bool) && (bool)f.GetValue(settings.achievements)).Select(f => f.Name);
             sb.Append("\n  achievements: " + string.Join(" ", unlocked));

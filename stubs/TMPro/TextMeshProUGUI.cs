@@ -1,5 +1,6 @@
-// Stand-in for the TextMesh Pro library (TMPro): a text that prints whatever non-empty text it is
-// given while its object is active, with the simulated time. That is the screen.
+// Stand-in for the TextMesh Pro library (TMPro): a text that prints whatever non-empty text it
+// shows, with the simulated time, when it is set on a live text or the text becomes active. That
+// is the screen.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,9 +17,11 @@ namespace TMPro
             {
                 if (value == textValue) return;
                 textValue = value;
-                if (!string.IsNullOrEmpty(value) && gameObject != null && !gameObject.isTemplate) Simulation.Print(gameObject.name + ": " + value.Replace("\n", " / "));
+                if (awoken && isActiveAndEnabled) Show();
             }
         }
+        void OnEnable() => Show();
+        void Show() { if (!string.IsNullOrEmpty(textValue)) Simulation.Print(gameObject.name + ": " + textValue.Replace("\n", " / ")); }
         public void SetText(string value) => text = value;
     }
 

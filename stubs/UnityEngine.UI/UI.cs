@@ -25,7 +25,7 @@ namespace UnityEngine.UI
 {
     using UnityEngine.Events;
 
-    public abstract class Graphic : Behaviour
+    public abstract class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
         public RectTransform rectTransform
@@ -43,7 +43,7 @@ namespace UnityEngine.UI
 
     public class RawImage : Graphic { public Texture texture; }
 
-    public class Selectable : Behaviour
+    public class Selectable : MonoBehaviour
     {
         public bool interactable = true;
         public static Selectable selected;

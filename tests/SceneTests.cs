@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Runs the start as the program does: scenes from example/, input as commands.</summary>
+public static class Play
+{
+    public static string Prefs() => Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+    /// <summary>From the splash to the menu, with options set through the options panel.</summary>
+    public static Runner Menu(int seed = 1, string prefs = null, bool tutorial = false)
+    {
+        var runner = new Runner(seed, prefs ?? Prefs());
+        runner.RunUntil(9);
+        if (!tutorial)
+        {
+            runner.Command("click Options");
+            runner.Command("toggle Tutorial off");
+            runner.Command("click Back");
+            runner.RunFor(1);
+        }
+        return runner;
+    }
+
+    /// <summary>A new game, run until its world stands.</summary>
+    public static Runner Game(int seed = 1, string prefs = null, bool tutorial = false)
+    {
+        var runner = Menu(seed, prefs, tutorial);
+        runner.Command("click Play");
+        runner.RunFor(8);
+        Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
+        return runner;
+    }
+
+    public static List<string> Capture()
+    {
+        var lines = new List<string>();
+        Simulation.Output = lines.Add;
+        return lines;
+    }
+
+    public static string[] PoiTypes() =>
+        Controllers.terrainController.pois.GetComponentsInChildren<POI>().OrderBy(p => p.index).Select(p => p.type.ToString()).ToArray();
+}
+
+[Collection("engine")]
+public class SceneTests
+{
+    [Fact]
+    public void SplashFadesIntoTheMenu()
+    {
+        var runner = new Runner(1, Play.Prefs());
+        runner.RunUntil(5);
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        runner.RunUntil(9);
+        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(Object.FindObjectOfType<MenuController>());
+    }
+
+    [Fact]
+    public void OptionsAreStoredAndReadBackByTheNextMenu()
+    {
+        var prefs = Play.Prefs();
+        var runner = Play.Menu(1, prefs, tutorial: true);
+        runner.Command("click Options");
+        runner.Command("slider WorldSize 42");
+        runner.Command("slider Volume 0.2");
+        runner.Command("toggle Fullscreen off");
+        runner.Command("click Back");
+        runner.RunFor(1);
+
+        Play.Menu(2, prefs, tutorial: true);
+        Assert.Equal(42, MenuControllers.settingsController.worldSize);
+        Assert.Equal(0.2f, MenuControllers.settingsController.volume, 3);
+        Assert.False(MenuControllers.settingsController.fullscreen);
+        Assert.Equal(42, Object.FindObjectsOfType<Slider>().Single(s => s.name == "WorldSize").value);
+    }
+
+    [Fact]
+    public void TheSameSeedMakesTheSameWorld()
+    {
+        Play.Game(7);
+        var first = Play.PoiTypes();
+        var terrain = Controllers.terrainController;
+        Assert.Equal(terrain.slices * 10 / 2, terrain.xRight);
+        Assert.Contains(terrain.stations, s => s.type == PoiType.Cave);
+        Assert.Contains(terrain.stations, s => s.type == PoiType.Lair);
+        Assert.Contains(terrain.stations, s => s.type == PoiType.Rest);
+        Assert.Contains("Rock", first);
+        Assert.Contains("Wood", first);
+        Assert.Contains("Food", first);
+
+        Play.Game(7);
+        Assert.Equal(first, Play.PoiTypes());
+        Play.Game(8);
+        Assert.NotEqual(first, Play.PoiTypes());
+    }
+
+    [Fact]
+    public void ANewGameDeploysTheTribeTheEnemiesAndTwoBosses()
+    {
+        Play.Game(3);
+        var game = Controllers.gameController;
+        Assert.True(game.cavemenContainer.transform.childCount > 0);
+        Assert.True(game.enemiesContainer.transform.childCount > 0);
+        Assert.Equal(2, game.bossesContainer.transform.childCount);
+        Assert.NotNull(game.player.GetComponent<Player>());
+    }
+
+    [Fact]
+    public void SaveAndQuitThenContinueRestoresTheWorld()
+    {
+        var runner = Play.Game(4);
+        runner.RunFor(2);
+        var pois = Play.PoiTypes();
+        runner.Command("hold Cancel");
+        runner.RunFor(0.5f);
+        runner.Command("release Cancel");
+        Assert.Equal(0, Time.timeScale);
+        runner.Command("click SaveQuit");
+        runner.RunFor(3);
+        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        Assert.True(GameObject.Find("Continue") != null);
+        var saved = JsonUtility.FromJson<SaveGame>(PlayerPrefs.GetString("gameStatus"));
+
+        runner.Command("click Continue");
+        while (SceneManager.GetActiveScene().buildIndex != 2) runner.RunFor(0.1f);
+        runner.RunFor(0.5f);
+        var game = Controllers.gameController;
+        Assert.Equal(pois, Play.PoiTypes());
+        Assert.Equal(saved.rocks, Controllers.inventoryController.Rocks());
+        Assert.Equal(saved.woods, Controllers.inventoryController.Woods());
+        Assert.Equal(saved.cavemen.Count, game.cavemenContainer.transform.childCount);
+        Assert.Equal(saved.enemies.Count, game.enemiesContainer.transform.childCount);
+        Assert.Equal(2, game.bossesContainer.transform.childCount);
+        Assert.Equal(saved.playerPositionX, game.player.transform.position.x, 1);
+    }
+
+    [Fact]
+    public void TheEndShowsTheStoredStatisticsThenTheCredits()
+    {
+        var prefs = Play.Prefs();
+        var runner = new Runner(1, prefs);
+        PlayerPrefs.SetString("stats", JsonUtility.ToJson(new SaveStats { time = 600, cavemenTotal = 3, enemiesKilled = 12 }));
+        var lines = Play.Capture();
+        try
+        {
+            SceneManager.LoadScene(3);
+            runner.RunFor(90);
+        }
+        finally { Simulation.Output = System.Console.WriteLine; }
+        Assert.Contains(lines, l => l.Contains("<b>10</b> minutes"));
+        Assert.Contains(lines, l => l.Contains("12"));
+        Assert.True(Object.FindObjectOfType<Endgame>().credits.activeSelf);
+    }
+}
