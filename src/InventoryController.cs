@@ -93,8 +93,11 @@ public class InventoryController : Controller {
         int num = Woods();
 
         if(num > 0) {
-            // Only the flag is updated here and no log is destroyed, so Woods() stays the same
-            // after a successful call.
+            // The log flies to the campfire's icon and is destroyed there, as CampfireBuild does.
+            Transform wood = woodsContainer.transform.GetChild(0);
+            wood.DOMove(iconPosition, 0.6f).OnComplete(delegate {
+                Destroy(wood.gameObject);
+            });
             enoughWoodsCampfire = num > campfireWoods;
             return true;
         } else {

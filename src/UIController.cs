@@ -90,6 +90,7 @@ public class UIController : Controller
         StartCoroutine(PulseImage(this.pointerLeft));
         StartCoroutine(PulseImage(this.pointerRight));
         StartCoroutine(FadeProgressBar());
+        StartCoroutine(CheckGamepad());
     }
 
     void OnEnable()
@@ -539,25 +540,28 @@ public class UIController : Controller
 
     private IEnumerator CheckGamepad()
     {
-        if(this._gamepad == true)
+        while (true)
         {
-            if(Input.GetJoystickNames().Length == 0)
+            if(this._gamepad == true)
             {
-                this._gamepad = false;
-                if(this.pause.activeSelf == false)
+                if(Input.GetJoystickNames().Length == 0)
                 {
-                    this.Pause();
+                    this._gamepad = false;
+                    if(this.pause.activeSelf == false)
+                    {
+                        this.Pause();
+                    }
                 }
             }
-        }
-        else
-        {
-            if(Input.GetJoystickNames().Length > 0)
+            else
             {
-                this._gamepad = true;
+                if(Input.GetJoystickNames().Length > 0)
+                {
+                    this._gamepad = true;
+                }
             }
+            yield return new WaitForSeconds(1f);
         }
-        yield return new WaitForSeconds(1f);
     }
 
     private IEnumerator FadeProgressBar()
