@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>The player's jobs in a new game (seed 8), each run through input and the game's own code.</summary>
+[Collection("engine")]
+public class PlayerTests
+{
+    static GameObject Body => Controllers.gameController.player;
+    static Player Me => Body.GetComponent<Player>();
+    static InventoryController Inventory => Controllers.inventoryController;
+
+    static POI Closest(PoiType type, Func<POI, bool> fits = null) =>
+        Controllers.terrainController.pois.GetComponentsInChildren<POI>().Where(p => p.type == type && (fits == null || fits(p)))
+            .OrderBy(p => Mathf.Abs(p.transform.position.x - Body.transform.position.x)).First();
+
+    /// <summary>Lets the player fall onto the spot from above, clear of the triggers it stood in.</summary>
+    static void DropOnto(Runner runner, POI poi)
+    {
+        Body.transform.position = poi.transform.position + new Vector3(0, 3);
+        runner.RunFor(1);
+    }
+
+    /// <summary>Holds Fire1 until the spot is emptied, then walks 2.5 units to each side over what fell.</summary>
+    static void SmashAndGather(Runner runner, POI poi)
+    {
+        var type = poi.type;
+        runner.Command("hold Fire1");
+        for (float t = 0; t < 20 && poi.type == type; t += 0.1f) runner.RunFor(0.1f);
+        runner.Command("release Fire1");
+        runner.RunFor(2);
+        foreach (var (axis, seconds) in new[] { ("-1", 1.25f), ("1", 2.5f), ("-1", 1.25f), ("0", 0) })
+        {
+            runner.Command("axis Horizontal " + axis);
+            runner.RunFor(seconds);
+        }
+    }
+
+    static GameObject Boulder(Vector3 offset) =>
+        Object.Instantiate(Closest(PoiType.Rock).element.GetComponent<Rock>().boulderPrefab, Body.transform.position + offset, Quaternion.identity);
+
+    [Fact]
+    public void SmashingARockGivesItsStones()
+    {
+        var runner = Play.Game(8);
+        var poi = Closest(PoiType.Rock);
+        var rock = poi.element.GetComponent<Rock>();
+        DropOnto(runner, poi);
+        SmashAndGather(runner, poi);
+        Assert.Equal(PoiType.Empty, poi.type);
+        Assert.Equal(rock.value * rock.collectableMultiplier, Inventory.Rocks());
+    }
+
+    [Fact]
+    public void ChoppingATreeGivesItsWood()
+    {
+        var runner = Play.Game(8);
+        var poi = Closest(PoiType.Wood, p => p.element.GetComponent<Wood>().value > 1);
+        var tree = poi.element.GetComponent<Wood>();
+        DropOnto(runner, poi);
+        SmashAndGather(runner, poi);
+        Assert.Equal(PoiType.Empty, poi.type);
+        Assert.Equal(tree.value * tree.collectableMultiplier, Inventory.Woods());
+    }
+
+    [Fact]
+    public void EatingFoodGivesStamina()
+    {
+        var runner = Play.Game(8);
+        var poi = Closest(PoiType.Food);
+        int value = poi.element.GetComponent<Food>().value;
+        DropOnto(runner, poi);
+        Me.stamina = 50;
+        runner.Command("axis Vertical -1");
+        runner.RunFor(0.5f);
+        Assert.Equal(PoiType.Empty, poi.type);
+        Assert.Equal(50 + value * Me.staminaFoodMultiplier, Me.stamina, 0);
+    }
+
+    [Fact]
+    public void ABoulderIsCarriedAndThrown()
+    {
+        var runner = Play.Game(8);
+        var boulder = Boulder(new Vector3(0.8f, 0.3f));
+        runner.RunFor(1);
+        runner.Command("axis Vertical 1");
+        runner.RunFor(0.5f);
+        runner.Command("axis Vertical 0");
+        Assert.Equal(Body.transform, boulder.transform.parent);
+
+        float from = Body.transform.position.x;
+        runner.Command("axis Horizontal 1");
+        runner.Command("hold Fire1");
+        runner.RunFor(0.1f);
+        runner.Command("release Fire1");
+        runner.Command("axis Horizontal 0");
+        runner.RunFor(2);
+        Assert.Null(boulder.transform.parent);
+        Assert.True(boulder.transform.position.x > from + 1.5f, "boulder at " + boulder.transform.position.x + ", thrown from " + from);
+    }
+
+    [Fact]
+    public void KindlingOnAnEmptySpotAsksForACampfire()
+    {
+        var runner = Play.Game(8);
+        var terrain = Controllers.terrainController;
+        var spot = Closest(PoiType.Empty, p => terrain.PoiAtIndex(p.index - 1)?.type == PoiType.Empty && terrain.PoiAtIndex(p.index + 1)?.type == PoiType.Empty);
+        for (int i = 0; i < Inventory.campfireRocks; i++) Inventory.AddRock();
+        for (int i = 0; i < Inventory.campfireWoods; i++) Inventory.AddWood();
+        DropOnto(runner, spot);
+        runner.Command("axis Vertical -1");
+        runner.RunFor(Me.campfireTime + 0.5f);
+        Assert.Contains(spot, terrain.campfireBuildLocations);
+    }
+
+    [Fact]
+    public void AFruitRevivesThePlayerWhenStaminaRunsOut()
+    {
+        var runner = Play.Game(8);
+        Inventory.AddFruit();
+        Me.stamina = 1;
+        Boulder(new Vector3(0, 3));
+        runner.RunFor(2);
+        Assert.Equal(0, Inventory.Fruits());
+        Assert.Equal(Me.staminaMax, Me.stamina);
+        Assert.Equal(LayerMask.NameToLayer(Layers.Player), Body.layer);
+    }
+
+    [Fact]
+    public void TheRestHealsThroughTheDetector()
+    {
+        var runner = Play.Game(8);
+        DropOnto(runner, Closest(PoiType.Rest));
+        Me.stamina = 50;
+        runner.RunFor(2);
+        Assert.True(Me.stamina >= 65, "stamina " + Me.stamina);
+    }
+
+    [Fact]
+    public void ACavemanWhoAsksForRocksGetsThem()
+    {
+        var runner = Play.Game(8);
+        var caveman = Controllers.gameController.cavemenContainer.GetComponentsInChildren<Caveman>().First(c => c.NeedRock());
+        for (int i = 0; i <= Inventory.packageRocks; i++) Inventory.AddRock();
+        Body.transform.position = caveman.transform.position + new Vector3(0.5f, 0.5f);
+        runner.RunFor(0.5f);
+        int carried = Inventory.Rocks(), had = caveman.rocks;
+        runner.Command("axis Vertical 1");
+        runner.RunFor(1.5f);
+        Assert.Equal(carried - Inventory.packageRocks, Inventory.Rocks());
+        Assert.Equal(had + Inventory.packageRocks, caveman.rocks);
+    }
+}
