@@ -108,7 +108,7 @@ public class Prefabs
             c.rocksMin = 3; c.woodsMin = 1; c.kindleTime = 2; c.chanceWalk = 0.7f; c.chanceRun = 0.3f; c.triggerDistance = 6;
             c.rockProjectilePrefab = rockProjectile; c.rockProjectileDistance = 6; c.rockProjectileOffset = 1; c.rockProjectileTime = 0.8f;
             c.torchProjectilePrefab = torchProjectile; c.torchProjectileDistance = 6; c.torchProjectileOffset = 1; c.torchProjectileTime = 0.8f;
-            c.boulderDamage = 10; c.boulderMagnitudeMin = 3; c.rockProjectileDamage = 2; c.rockProjectileMagnitudeMin = 6;
+            c.boulderDamage = 10; c.boulderMagnitudeMin = 5; c.rockProjectileDamage = 2; c.rockProjectileMagnitudeMin = 6;
             c.friendshipTarget = 50; c.friendshipDecrease = 0.5f; c.friendshipRocks = 10; c.friendshipWoods = 10; c.friendshipFruit = 20; c.credits = credits;
         });
         return Template(go);
@@ -122,7 +122,7 @@ public class Prefabs
             (s.dustCloud, s.bloodSplash, s.gotRock, s.gotWood, s.smell, s.askFruitImage) = Kit(t);
             s.walkSpeed = 1.5f; s.runSpeed = 3.8f; s.staminaMax = 200; s.staminaRun = 20; s.staminaPick = 100; s.staminaAskFruit = 50; s.staminaRunDecrease = 1;
             s.staminaFoodMultiplier = 10; s.kindleTime = 3; s.maxDistance = 6; s.triggerDistance = 3; s.pauseMin = 0.5f; s.pauseMax = 2;
-            s.boulderDamage = 10; s.boulderMagnitudeMin = 3; s.rockProjectileDamage = 2; s.rockProjectileMagnitudeMin = 6;
+            s.boulderDamage = 10; s.boulderMagnitudeMin = 5; s.rockProjectileDamage = 2; s.rockProjectileMagnitudeMin = 6;
             s.chanceArnold = 0.6f; s.chanceZenlenor = 0.2f; s.chanceTrump = 0.2f; s.credits = credits;
         });
         return Template(go);
@@ -152,7 +152,7 @@ public class Prefabs
             p.dustCloud = Fx("Dust Cloud", t, 0, -h / 2); p.bloodSplash = Fx("Blood Splash", t, on: false); p.askFruitImage = Img("Ask Fruit", t, null, 0.4f, 0.4f, 0, h, false);
             p.sound = stage + 1; p.multipleHit = grow == 0; p.staminaMax = stamina; p.staminaAskFruit = stamina / 4; p.walkSpeed = 1.5f; p.runSpeed = 4.5f;
             p.moveMin = 2; p.moveMax = 5; p.pauseMin = 1; p.pauseMax = 3; p.strengthAttack = strength; p.playerMinDistance = 2; p.playerMaxDistance = 6;
-            p.triggerDistance = 4; p.attackDistance = 1 + stage * 0.3f; p.boulderDamage = 2; p.boulderMagnitudeMin = 3; p.foodGrow = grow; p.askTime = 90;
+            p.triggerDistance = 4; p.attackDistance = 1 + stage * 0.3f; p.boulderDamage = 2; p.boulderMagnitudeMin = 5; p.foodGrow = grow; p.askTime = 90;
         });
         return Template(go);
     }

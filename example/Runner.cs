@@ -25,10 +25,12 @@ public class Runner
         var names = typeof(Layers).GetFields().Select(f => (string)f.GetValue(null)).ToList();
         LayerMask.Register(names.Take(5), names.Skip(5));
         // The layer collision matrix: inventory items meet only each other and the basket;
-        // enemies pass through each other.
+        // enemies pass through each other; the player, cavemen and the pet pass through campfires.
         int inventory = LayerMask.NameToLayer(Layers.Inventory), enemy = LayerMask.NameToLayer(Layers.Enemy);
         for (int l = 0; l < 32; l++) Physics2D.IgnoreLayerCollision(inventory, l, l != inventory);
         Physics2D.IgnoreLayerCollision(enemy, enemy);
+        foreach (var layer in new[] { Layers.Player, Layers.NPC, Layers.Pet })
+            Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(Layers.Campfire), LayerMask.NameToLayer(layer));
         Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1;
         Time.fixedDeltaTime = Step;
         UnityEngine.Input.Reset();
@@ -97,6 +99,10 @@ public class Runner
 
     static int Children(GameObject go) => go == null ? 0 : go.transform.childCount;
 
+    // Where things stand on x, one decimal each, so that moving creatures show from dump to dump.
+    static string Xs(params Component[] things) =>
+        string.Join(" ", things.Where(t => t != null).Select(t => t.transform.position.x.ToString("F1", CultureInfo.InvariantCulture)));
+
     /// <summary>The state of the running scene, for a person or a test to read.</summary>
     public string Dump()
     {
@@ -108,6 +114,11 @@ public class Runner
         var game = Controllers.gameController;
         if (game)
             sb.Append($"\n  cavemen {Children(game.cavemenContainer)}, enemies {Children(game.enemiesContainer)}, bosses {Children(game.bossesContainer)}, campfires {UnityEngine.Object.FindObjectsOfType<Campfire>().Length}, arnold {(game.arnold != null ? "yes" : "no")}, pet {(game.pet != null ? "yes" : "no")}");
+        if (game && game.cavemenContainer != null)
+            sb.Append($"\n  at x: arnold {Xs(game.arnold ? game.arnold.transform : null)}; pet {Xs(game.pet ? game.pet.transform : null)}; " +
+                $"cavemen {Xs(game.cavemenContainer.GetComponentsInChildren<Caveman>())}; enemies {Xs(game.enemiesContainer.GetComponentsInChildren<Dinosaur>())}; " +
+                $"bosses {Xs(game.bossesContainer.GetComponentsInChildren<Dinosaur>())}; chickens {Xs(game.animalsContainer.GetComponentsInChildren<Pterochicken>())}; " +
+                $"rooster {Xs(game.rooster ? game.rooster.transform : null)}");
         var terrain = Controllers.terrainController;
         if (terrain && terrain.pois != null)
         {

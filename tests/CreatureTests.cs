@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The creatures' state machines in a running game: setup only places them by what they need,
+/// then their own graphs and the game's code do the job.
+/// </summary>
+[Collection("engine")]
+public class CreatureTests
+{
+    static GameController Game => Controllers.gameController;
+    static TerrainController Terrain => Controllers.terrainController;
+    static InventoryController Inventory => Controllers.inventoryController;
+    static Transform Me => Game.player.transform;
+
+    /// <summary>Stands the thing on the ground at x.</summary>
+    static void Put(Transform thing, float x) =>
+        thing.position = new Vector2(x, Terrain.PoiCloseToX(x).transform.position.y + 0.6f);
+
+    static bool RunUntil(Runner runner, Func<bool> done, float seconds)
+    {
+        for (float t = 0; t < seconds && !done(); t += 0.1f) runner.RunFor(0.1f);
+        return done();
+    }
+
+    [Fact]
+    public void ACavemanPicksFoodAndKindlesTorchesAtACampfire()
+    {
+        var runner = Play.Game(3);
+        // A tired caveman stood on food, then given wood and a campfire close by
+        var caveman = Game.cavemenContainer.GetComponentInChildren<Caveman>();
+        var food = Terrain.PoiCloseToX(caveman.transform.position.x, PoiType.Food);
+        caveman.stamina = caveman.staminaPick - 10;
+        Put(caveman.transform, food.transform.position.x);
+        Assert.True(RunUntil(runner, () => food.type == PoiType.Empty, 3));
+        Assert.True(caveman.stamina > caveman.staminaPick - 10);
+
+        caveman.woods = 2;
+        Terrain.CampfireAsk(food);
+        Terrain.Campfire(food);
+        Assert.True(RunUntil(runner, () => caveman.torches > 0, 8));
+        Assert.Equal(2, caveman.torches);
+        Assert.Equal(0, caveman.woods);
+    }
+
+    [Fact]
+    public void ArnoldBuildsARequestedCampfireFromTheInventory()
+    {
+        var runner = Play.Game(3);
+        // The player frees Arnold at the cave the game points to, walks off from what spilt out,
+        // holds a campfire's materials and asks for one on an empty spot
+        var cave = Object.FindObjectsOfType<Cave>().Single(c => c.wns.activeSelf);
+        Put(Me, cave.transform.position.x - 3);
+        Assert.True(RunUntil(runner, () => Game.arnold != null, 3));
+        Put(Me, cave.transform.position.x - 20);
+        runner.RunFor(2);
+        while (Inventory.Rocks() < Inventory.campfireRocks) Inventory.AddRock();
+        while (Inventory.Woods() < Inventory.campfireWoods) Inventory.AddWood();
+        int rocks = Inventory.Rocks(), woods = Inventory.Woods();
+        var spot = Terrain.PoiCloseToX(Me.position.x - 3, PoiType.Empty);
+        Terrain.CampfireAsk(spot);
+
+        Assert.True(RunUntil(runner, () => spot.type == PoiType.Campfire, 15));
+        runner.RunFor(1);
+        Assert.NotNull(spot.element.GetComponent<Campfire>());
+        Assert.Equal(rocks - Inventory.campfireRocks, Inventory.Rocks());
+        Assert.Equal(woods - Inventory.campfireWoods, Inventory.Woods());
+        var side = Terrain.campfireSafeSide - 1;
+        Assert.All(new[] { -side, 0, side }, dx => Assert.Same(spot, Terrain.PoiCloseToX(spot.transform.position.x + dx).safe));
+    }
+
+    [Fact]
+    public void ADinosaurFollowsAndAttacksThePlayer()
+    {
+        var runner = Play.Game(3);
+        Put(Me, Me.position.x + 6); // off the rest station, which heals
+        runner.RunFor(0.5f);
+        var dinosaur = Game.enemiesContainer.GetComponentInChildren<Dinosaur>();
+        var player = Game.player.GetComponent<Player>();
+        Put(dinosaur.transform, Me.position.x + 3.5f);
+        runner.RunFor(2);
+        Assert.True(Mathf.Abs(dinosaur.transform.position.x - Me.position.x) < dinosaur.attackRange + dinosaur.size);
+        Assert.True(player.stamina <= player.staminaMax - dinosaur.strengthAttack);
+    }
+
+    [Fact]
+    public void ThePetAsksForFruitAndGrowsAfterEnough()
+    {
+        // Seed 7: the rooster is far away and drops nothing here. Each time the player walks off,
+        // the pet goes hungry; the player brings the fruit by walking to it holding UP.
+        var runner = Play.Game(7);
+        Put(Me, Me.position.x + 6);
+        var pet = Game.DeployPet(Me.position + new Vector3(8, 0.5f)).GetComponent<Pet>();
+        int toPet() => pet.transform.position.x > Me.position.x ? 1 : -1;
+        for (int fruit = 0; fruit < pet.foodGrow; fruit++)
+        {
+            Inventory.AddFruit();
+            runner.Command("axis Horizontal " + -toPet());
+            runner.RunFor(2);
+            runner.Command("axis Horizontal 0");
+            pet.stamina = pet.staminaAskFruit / 2;
+            runner.RunFor(0.1f);
+            Assert.True(pet.askFruitImage.activeSelf);
+
+            runner.Command("axis Vertical 1");
+            runner.Command("axis Horizontal " + toPet());
+            Assert.True(RunUntil(runner, () => !pet.askFruitImage.activeSelf, 5));
+            runner.Command("axis Horizontal 0");
+            runner.Command("axis Vertical 0");
+            Assert.Equal(pet.staminaMax, pet.stamina);
+        }
+        runner.RunFor(1);
+        Assert.Equal(2, Game.petSize);
+        Assert.Equal(Game.pets[1].name + "(Clone)", Game.pet.name);
+    }
+
+    [Fact]
+    public void AChickenRunsFromThePlayer()
+    {
+        var runner = Play.Game(3);
+        var chicken = Game.animalsContainer.GetComponentsInChildren<Pterochicken>()
+            .OrderBy(c => Mathf.Abs(c.transform.position.x - Me.position.x)).First();
+        float from = chicken.transform.position.x;
+        Put(Me, from - 1.5f);
+        runner.RunFor(2);
+        Assert.True(chicken.transform.position.x - from > 3);
+    }
+
+    [Fact]
+    public void TheRoosterDropsABoulderOverThePlayer()
+    {
+        // Seed 3: the rooster's top spot is close to the player, who stands still
+        var runner = Play.Game(3);
+        var player = Game.player.GetComponent<Player>();
+        Boulder boulder = null;
+        float lowest = player.stamina;
+        Assert.True(RunUntil(runner, () => (boulder = Object.FindObjectOfType<Boulder>()) != null, 15));
+        Assert.True(Mathf.Abs(boulder.transform.position.x - Me.position.x) < 0.5f);
+        Assert.True(boulder.transform.position.y > Me.position.y + 3);
+        RunUntil(runner, () => (lowest = Mathf.Min(lowest, player.stamina)) < player.staminaMax - 20, 3);
+        Assert.True(lowest < player.staminaMax - 20);
+    }
+
+    [Fact]
+    public void TheTutorialRunsFromTheBossVisitToTheCalmedLair()
+    {
+        // Seed 25 is one the Tutor below survives; other seeds may see the player or Arnold killed
+        var tutor = new Tutor(Play.Game(25, tutorial: true));
+        var lines = tutor.lines = Play.Capture();
+        POI lair;
+        try { lair = tutor.Play(); }
+        finally { Simulation.Output = Console.WriteLine; }
+        Assert.Contains(lines, l => l.Contains("EXPLORE, GROW YOUR TRIBE"));
+        Assert.NotNull(lair.safe);
+    }
+
+    /// <summary>
+    /// Plays the tutorial by input only, as a person would: walks, smashes, gathers, marks campfires
+    /// and waits for the game's prompts, striking at dinosaurs that come close and pacing while
+    /// it waits. Commands are kept with their times, so the run can be replayed by the start.
+    /// </summary>
+    class Tutor
+    {
+        readonly Runner runner;
+        public List<string> lines = new List<string>();
+        public readonly List<string> script = new List<string> { "9 click Play" };
+        bool smash, fight;
+        static Player Player => Game.player.GetComponent<Player>();
+
+        public Tutor(Runner runner) { this.runner = runner; }
+
+        void Command(string command)
+        {
+            script.Add(Time.unscaledTime.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + " " + command);
+            runner.Command(command);
+        }
+
+        bool Shown(string text, int times = 1) => lines.Count(l => l.Contains(text)) >= times;
+
+        void Step(float seconds)
+        {
+            runner.RunFor(seconds);
+            if (Player.stamina < 0) throw new Exception("tutorial: the player died");
+            fight = Game.enemiesContainer.GetComponentsInChildren<Dinosaur>().Any(d =>
+                d.gameObject.layer == LayerMask.NameToLayer(Layers.Enemy) && Mathf.Abs(d.transform.position.x - Me.position.x) < 2.5f);
+            if ((smash || fight) != Input.GetButton("Fire1")) Command(smash || fight ? "hold Fire1" : "release Fire1");
+        }
+
+        bool Until(Func<bool> done, float seconds, float step = 0.1f)
+        {
+            for (float t = 0; t < seconds && !done(); t += step) Step(step);
+            return done();
+        }
+
+        void Walk(float x, Func<bool> stop = null)
+        {
+            bool right = x > Me.position.x;
+            Command("axis Horizontal " + (right ? "1" : "-1"));
+            Until(() => (right ? Me.position.x >= x : Me.position.x <= x) || (stop?.Invoke() ?? false), 120, Runner.Step);
+            Command("axis Horizontal 0");
+        }
+
+        /// <summary>Waits for the game, pacing to and fro so that nothing dropped from the sky lands on the player.</summary>
+        void Wait(Func<bool> done, float seconds, string step)
+        {
+            float home = Me.position.x, end = Time.time + seconds;
+            for (int side = 1; !done() && Time.time < end; side = -side) Walk(home + side * 1.5f, done);
+            if (!done()) throw new Exception("tutorial stuck at: " + step);
+        }
+
+        /// <summary>Smashes or eats what stands on the spot, then walks over the pieces.</summary>
+        void Clear(POI poi)
+        {
+            float x = poi.transform.position.x;
+            Walk(x);
+            if (poi.type == PoiType.Food) { Command("axis Vertical -1"); Step(0.3f); Command("axis Vertical 0"); }
+            else { smash = true; Until(() => poi.type == PoiType.Empty, 40); smash = false; }
+            Step(1.5f);
+            Walk(x - 2.5f); Walk(x + 2.5f); Walk(x);
+        }
+
+        void Gather()
+        {
+            for (int n = 0; n < 10 && !Inventory.CampfireCheck(); n++)
+                Clear(Terrain.PoiCloseToX(Me.position.x, Inventory.Rocks() < Inventory.campfireRocks ? PoiType.Rock : PoiType.Wood));
+        }
+
+        /// <summary>Marks a campfire: walks onto the spot and holds DOWN.</summary>
+        void Ask(POI spot)
+        {
+            Walk(spot.transform.position.x + 1.5f);
+            Walk(spot.transform.position.x);
+            Command("axis Vertical -1");
+            Until(() => Terrain.campfireBuildLocations.Contains(spot), 7);
+            Command("axis Vertical 0");
+        }
+
+        static bool Empty(int i) => Terrain.PoiAtIndex(i) is POI p && p.type == PoiType.Empty && p.element == null;
+
+        /// <summary>An empty spot between empty neighbours near the station.</summary>
+        static POI Site(POI station) => Enumerable.Range(2, 18).SelectMany(d => new[] { station.index + d, station.index - d })
+            .Where(i => Empty(i - 1) && Empty(i) && Empty(i + 1)).Select(Terrain.PoiAtIndex).FirstOrDefault()
+            ?? throw new Exception("tutorial: no room for a campfire near the lair");
+
+        /// <summary>Plays to the end and gives the lair the tutorial had calmed.</summary>
+        public POI Play()
+        {
+            Wait(() => Player.canMove, 60, "the boss visit");
+            Walk(Me.position.x + 1);
+            Wait(() => Shown("DESTROY and COLLECT"), 10, "move");
+            Clear(Terrain.PoiCloseToX(Me.position.x, PoiType.Rock));
+            var cave = Object.FindObjectsOfType<Cave>().FirstOrDefault(c => c.wns.activeSelf);
+            if (cave != null) Walk(cave.transform.position.x - 4);
+            Wait(() => Game.arnold != null, 10, "free Arnold");
+            Wait(() => Shown("FOLLOW THE ALPHA"), 40, "meet Arnold");
+            Walk(Game.arnold.transform.position.x);
+            Wait(() => Shown("CLEAN THE HIGHLIGHTED") || Shown("GATHER some") || Shown("ASK FOR A CAMPFIRE"), 90, "follow Arnold");
+            var station = Terrain.PoiCloseToX(Game.arnold.transform.position.x, PoiType.Cave);
+            for (int i = 1; i <= 3; i++) if (!Empty(station.index + i)) Clear(Terrain.PoiAtIndex(station.index + i));
+            Gather();
+            Wait(() => Shown("ASK FOR A CAMPFIRE"), 10, "clean the camp, gather");
+            Ask(Terrain.PoiAtIndex(station.index + 2));
+            Wait(() => Shown("WELL DONE"), 40, "build");
+            Wait(() => Shown("FOLLOW THE ALPHA CAVEMAN", 2), 60, "wait for Arnold");
+            Walk(Game.arnold.transform.position.x);
+            Wait(() => Shown("BUILD A CAMPFIRE CLOSE TO THE LAIR"), 90, "reach a lair");
+            var lair = Terrain.PoiCloseToX(Game.arnold.transform.position.x, PoiType.Lair);
+            Gather();
+            Ask(Site(lair));
+            Wait(() => Shown("EXPLORE, GROW YOUR TRIBE"), 40, "calm the lair");
+            return lair;
+        }
+    }
+}
