@@ -124,7 +124,7 @@ public class SceneTests
         runner.Command("click SaveQuit");
         runner.RunFor(3);
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
-        Assert.True(GameObject.Find("Continue") != null);
+        Assert.True(MenuControllers.menuController.continueButton.activeSelf);
         var saved = JsonUtility.FromJson<SaveGame>(PlayerPrefs.GetString("gameStatus"));
 
         runner.Command("click Continue");

@@ -56,8 +56,6 @@ namespace DG.Tweening
 
     public enum LoopType { Restart, Yoyo, Incremental }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-    public enum Ease { Unset, Linear, InOutQuad, OutQuad, InQuad }
-    public enum ShakeRandomnessMode { Full, Harmonic }
 
     public class Tween
     {
@@ -96,7 +94,6 @@ namespace DG.Tweening
     }
 
     public class Tweener : Tween { internal Tweener(object target, float duration) : base(target, duration) { } }
-    public class Sequence : Tween { internal Sequence() : base(null, 0) { begin = () => { }; apply = t => { }; nextLoop = i => { }; } }
     public delegate void TweenCallback();
 
     public static class TweenSettingsExtensions
@@ -104,9 +101,6 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T SetRelative<T>(this T t, bool relative = true) where T : Tween { if (relative) t.makeRelative?.Invoke(); return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween => t;
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.elapsed = -delay; return t; }
-        public static T SetUpdate<T>(this T t, bool independent) where T : Tween => t;
     }
 
     public static class DOTween
@@ -157,12 +151,10 @@ namespace DG.Tweening
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this Camera c, Color end, float d) => DOTween.C(c, () => c.backgroundColor, v => c.backgroundColor = v, end, d);
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this SpriteRenderer r, Color end, float d) => DOTween.C(r, () => r.color, v => r.color = v, end, d);
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this Light l, Color end, float d) => DOTween.C(l, () => l.color, v => l.color = v, end, d);
-        public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material m, Color end, float d) => DOTween.C(m, () => m.color, v => m.color = v, end, d);
         public static TweenerCore<float, float, FloatOptions> DOIntensity(this Light l, float end, float d) => DOTween.F(l, () => l.intensity, v => l.intensity = v, end, d);
         public static TweenerCore<float, float, FloatOptions> DOFade(this AudioSource s, float end, float d) => DOTween.F(s, () => s.volume, v => s.volume = v, end, d);
 
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMove(this Transform t, Vector3 end, float d, bool snapping = false) => DOTween.V3(t, () => t.position, v => t.position = v, end, d);
-        public static TweenerCore<float, float, FloatOptions> DOMoveX(this Transform t, float end, float d) => DOTween.F(t, () => t.position.x, v => t.position = new Vector3(v, t.position.y, t.position.z), end, d);
         public static TweenerCore<float, float, FloatOptions> DOMoveY(this Transform t, float end, float d) => DOTween.F(t, () => t.position.y, v => t.position = new Vector3(t.position.x, v, t.position.z), end, d);
         public static TweenerCore<float, float, FloatOptions> DOLocalMoveX(this Transform t, float end, float d) => DOTween.F(t, () => t.localPosition.x, v => t.localPosition = new Vector3(v, t.localPosition.y, t.localPosition.z), end, d);
         public static TweenerCore<float, float, FloatOptions> DOLocalMoveY(this Transform t, float end, float d) => DOTween.F(t, () => t.localPosition.y, v => t.localPosition = new Vector3(t.localPosition.x, v, t.localPosition.z), end, d);
@@ -188,10 +180,8 @@ namespace DG.Tweening
             => DOTween.Shake(t, () => t.localScale, v => t.localScale = v, d, new Vector3(strength, strength, strength) * 0.1f);
         public static Tweener DOShakeRotation(this Transform t, float d, Vector3 strength, int vibrato = 10, float randomness = 90, bool fadeOut = true)
             => DOTween.Shake(t, () => t.localEulerAngles, v => t.localEulerAngles = v, d, strength);
-        public static int DOKill(this Component c, bool complete = false) => DOTween.Kill(c);
 
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this UnityEngine.UI.Graphic g, Color end, float d) => DOTween.C(g, () => g.color, v => g.color = v, end, d);
-        public static TweenerCore<float, float, FloatOptions> DOFade(this UnityEngine.UI.Graphic g, float end, float d) => DOTween.F(g, () => g.color.a, v => g.color = new Color(g.color.r, g.color.g, g.color.b, v), end, d);
         public static TweenerCore<float, float, FloatOptions> DOAnchorPosX(this RectTransform t, float end, float d, bool snapping = false) => DOTween.F(t, () => t.anchoredPosition.x, v => t.anchoredPosition = new Vector2(v, t.anchoredPosition.y), end, d);
     }
 }

@@ -17,9 +17,7 @@ namespace Steamworks
         public static int stored;
         public static bool GetAchievement(string name, out bool unlocked) { unlocked = achieved.Contains(name); return true; }
         public static bool SetAchievement(string name) { achieved.Add(name); return true; }
-        public static bool ClearAchievement(string name) { achieved.Remove(name); return true; }
         public static bool StoreStats() { stored++; return true; }
-        public static IEnumerable<string> Achieved => achieved;
     }
 
     public class Callback<T>

@@ -33,14 +33,11 @@ namespace UnityEngine
         public int GetInstanceID() => base.GetHashCode();
 
         public static void Destroy(Object obj, float t = 0f) => Simulation.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Simulation.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object obj) { }
 
         public static T Instantiate<T>(T original) where T : Object => Simulation.Instantiate(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Simulation.Instantiate(original, null, null, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Simulation.Instantiate(original, position, rotation, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Simulation.Instantiate(original, position, rotation, parent);
-        public static Object Instantiate(Object original) => Simulation.Instantiate(original, null, null, null);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -147,11 +144,6 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string method, object value = null) => Simulation.Send(this, method, value == null ? null : new[] { value });
-
-        public static GameObject Find(string name) => Simulation.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
-        public static GameObject FindWithTag(string tag) => Simulation.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Simulation.objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -186,7 +178,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public void SendMessage(string method, object value = null) => gameObject.SendMessage(method, value);
         public new string name { get => gameObject.name; set => gameObject.name = value; }
     }
 
@@ -216,22 +207,11 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToArray()) if (c.Runs(routine)) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
-        public void Invoke(string method, float time) => StartCoroutine(InvokeLater(method, time));
-        IEnumerator InvokeLater(string method, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Simulation.Call(this, method, null);
-        }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
     public class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public class WaitForSecondsRealtime : YieldInstruction { internal float seconds; public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; } }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
     public class WaitUntil : YieldInstruction { internal Func<bool> predicate; public WaitUntil(Func<bool> predicate) { this.predicate = predicate; } }
-    public class WaitWhile : YieldInstruction { internal Func<bool> predicate; public WaitWhile(Func<bool> predicate) { this.predicate = () => !predicate(); } }
 
     /// <summary>A running coroutine: a stack of enumerators and what the top one waits for.</summary>
     public sealed class Coroutine : YieldInstruction
@@ -239,7 +219,7 @@ namespace UnityEngine
         internal readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
-        float resumeTime, resumeRealtime;
+        float resumeTime;
         Coroutine waitFor;
         Func<bool> until;
         int resumeFrame;
@@ -248,7 +228,7 @@ namespace UnityEngine
         internal bool Runs(IEnumerator routine) => stack.Contains(routine);
         internal void Stop() { done = true; owner.coroutines.Remove(this); }
 
-        internal bool Ready => !done && Time.frameCount >= resumeFrame && Time.time >= resumeTime && Time.unscaledTime >= resumeRealtime
+        internal bool Ready => !done && Time.frameCount >= resumeFrame && Time.time >= resumeTime
             && (waitFor == null || waitFor.done) && (until == null || until());
 
         internal void Step()
@@ -270,7 +250,6 @@ namespace UnityEngine
                 {
                     case IEnumerator nested: stack.Push(nested); continue;
                     case WaitForSeconds w: resumeTime = Time.time + w.seconds; resumeFrame = Time.frameCount + 1; return;
-                    case WaitForSecondsRealtime w: resumeRealtime = Time.unscaledTime + w.seconds; resumeFrame = Time.frameCount + 1; return;
                     case Coroutine c: waitFor = c; if (!c.done) return; continue;
                     case WaitUntil u: until = u.predicate; resumeFrame = Time.frameCount + 1; return;
                     default: resumeFrame = Time.frameCount + 1; return;
@@ -282,9 +261,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string text) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string text) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type a, Type b = null) { } }
     [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
 }

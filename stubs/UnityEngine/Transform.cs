@@ -30,15 +30,12 @@ namespace UnityEngine
         public Transform GetChild(int i) => children[i];
         public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
         public void SetSiblingIndex(int i) { if (parentValue == null) return; parentValue.children.Remove(this); parentValue.children.Insert(System.Math.Min(i, parentValue.children.Count), this); }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public Transform Find(string n)
         {
             foreach (var c in children) if (c.gameObject.name == n) return c;
             return null;
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -83,10 +80,6 @@ namespace UnityEngine
             var q = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(Div(q.x, s.x), Div(q.y, s.y), Div(q.z, s.z));
         }
-        public void Translate(Vector3 d) => position += d;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
     }
 
     public class RectTransform : Transform
