@@ -108,7 +108,6 @@ namespace DG.Tweening
         internal static readonly List<Tween> tweens = new List<Tween>();
         public static void SetTweensCapacity(int tweeners, int sequences) { }
         public static void KillAll() { foreach (var t in tweens) t.killed = true; tweens.Clear(); }
-        public static int Kill(object target) { int n = 0; foreach (var t in tweens) if (Equals(t.target, target) && !t.killed) { t.killed = true; n++; } return n; }
 
         /// <summary>Moves every live tween by the frame's scaled time.</summary>
         public static void Step(float dt)

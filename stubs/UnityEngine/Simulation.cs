@@ -14,9 +14,8 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float time)> doomed = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        /// <summary>Work that the other stand-ins hang on the frame: physics, tweens, animators.</summary>
-        public static event Action FixedStep, LateStep;
-        public static event Action<GameObject> Unloading;
+        /// <summary>Work that animators hang on the end of the frame.</summary>
+        public static event Action LateStep;
         public static Action<string> Output = Console.WriteLine;
         static int loading;
         static readonly List<GameObject> pending = new List<GameObject>();
@@ -53,9 +52,9 @@ namespace UnityEngine
 
         public static void Clear()
         {
-            foreach (var go in objects.ToList()) { Unloading?.Invoke(go); go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
+            foreach (var go in objects.ToList()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); doomed.Clear(); pending.Clear();
-            FixedStep = null; LateStep = null; Unloading = null;
+            LateStep = null;
         }
 
         static bool Live(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy;
@@ -149,7 +148,6 @@ namespace UnityEngine
                         if (b.awoken) Call(b, "OnDestroy", null);
                         b.StopAllCoroutines();
                     }
-                    Unloading?.Invoke(g);
                     foreach (var c in g.components) c.destroyed = true;
                     g.destroyed = true;
                     objects.Remove(g);
@@ -180,7 +178,6 @@ namespace UnityEngine
             if (Time.deltaTime > 0)
             {
                 foreach (var b in behaviours.ToArray()) if (b.started && Live(b)) Call(b, "FixedUpdate", null);
-                FixedStep?.Invoke();
                 Physics2D.Step(Time.fixedDeltaTime);
             }
             foreach (var b in behaviours.ToArray()) if (b.started && Live(b)) Call(b, "Update", null);
