@@ -25,14 +25,18 @@ public class Runner
         var names = typeof(Layers).GetFields().Select(f => (string)f.GetValue(null)).ToList();
         LayerMask.Register(names.Take(5), names.Skip(5));
         // The layer collision matrix: inventory items meet only each other and the basket;
-        // enemies pass through each other; the player, cavemen and the pet pass through campfires.
+        // enemies pass through each other; the player, cavemen and the pet pass through campfires;
+        // neutral things (out of the fight) rest on the ground and meet none of the living nor plants.
         int inventory = LayerMask.NameToLayer(Layers.Inventory), enemy = LayerMask.NameToLayer(Layers.Enemy);
         for (int l = 0; l < 32; l++) Physics2D.IgnoreLayerCollision(inventory, l, l != inventory);
         Physics2D.IgnoreLayerCollision(enemy, enemy);
         foreach (var layer in new[] { Layers.Player, Layers.NPC, Layers.Pet })
             Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(Layers.Campfire), LayerMask.NameToLayer(layer));
+        foreach (var layer in new[] { Layers.Player, Layers.NPC, Layers.Pet, Layers.Enemy, Layers.Neutral })
+            Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(Layers.Neutral), LayerMask.NameToLayer(layer));
         Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1;
         Time.fixedDeltaTime = Step;
+        Application.isQuitting = false;
         UnityEngine.Input.Reset();
         Steamworks.Callback<Steamworks.GameOverlayActivated_t>.Clear();
         Scenes.Register();
@@ -43,6 +47,7 @@ public class Runner
     {
         SceneManager.LoadPending();
         Simulation.Frame(Step);
+        quit |= Application.isQuitting;
     }
 
     /// <summary>Runs frames until the given simulated seconds since the start (unscaled).</summary>
@@ -63,7 +68,7 @@ public class Runner
             if (line.Length == 0 || line.StartsWith("#")) continue;
             var parts = line.Split(' ', 2);
             RunUntil(float.Parse(parts[0], CultureInfo.InvariantCulture));
-            if (parts.Length > 1) Command(parts[1]);
+            if (!quit && parts.Length > 1) Command(parts[1]);
         }
         if (!quit) RunFor(margin);
     }

@@ -50,7 +50,7 @@ public static partial class Scenes
         Add<Animator>(staminaBar.gameObject);
         var campfires = UI("Campfires", ui, 900, 480).transform;
         var pause = UI("Pause", ui, 0, 0, 1920, 1080, false).transform;
-        var pauseContinue = Btn("PauseContinue", pause, 0, 60, uic.Pause);
+        var pauseContinue = Btn("PauseContinue", pause, 0, 60, null);
         var saveQuit = Btn("SaveQuit", pause, 0, -60, settings.SaveQuit);
         var popup = UI("Achievement", ui, 0, -380, 600, 120).gameObject;
         Add<Animator>(popup);
@@ -142,6 +142,7 @@ public static partial class Scenes
             s.gotRock = Fx("GotRock"); s.gotWood = Fx("GotWood"); s.gotFruit = Fx("GotFruit"); s.smell = Fx("Smell");
             s.boulderDamage = 5; s.boulderMagnitudeMin = 3; s.stamina = 100;
         });
+        pauseContinue.onClick.AddListener(player.GetComponent<Player>().TogglePause);
 
         // Parallax background: each layer tiles its first child
         var images = Obj("Parallax");

@@ -41,7 +41,7 @@ public static partial class Scenes
         Btn("Quit", main, 0, -210, menu.Quit);
 
         var controls = UI("ControlsMenu", ui, 0, 1000).transform;
-        Text("ControlsText", controls, 0, 100, "LEFT/RIGHT move, SHIFT run, CTRL/ALT smash and throw, UP carry, DOWN pick or kindle, SPACE give, ESC pause");
+        Text("ControlsText", controls, 0, 100, "LEFT/RIGHT move, SHIFT run, CTRL/ALT smash and throw, UP carry or give, DOWN pick or kindle, ESC pause");
         Btn("ControlsBack", controls, 0, -200, menu.Back);
 
         var options = UI("OptionsMenu", ui, 2000).transform;
