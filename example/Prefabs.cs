@@ -96,7 +96,7 @@ public class Prefabs
 
     GameObject Caveman(bool credits)
     {
-        var go = Creature("Caveman", Layers.NPC, 0.6f, 1, 1, "Torch"); var t = go.transform;
+        var go = Creature("Caveman", Layers.NPC, 0.6f, 1, 1, 0.6f, "Torch"); var t = go.transform;
         Add<Caveman>(go, c =>
         {
             (c.dustCloud, c.bloodSplash, c.gotRock, c.gotWood, c.smell, c.askFruitImage) = Kit(t);
@@ -116,7 +116,7 @@ public class Prefabs
 
     GameObject Arnold(bool credits)
     {
-        var go = Creature("Arnold", Layers.NPC, 0.7f, 1.1f, 1, "Zenlenor", "Trump"); go.tag = "Hero"; var t = go.transform;
+        var go = Creature("Arnold", Layers.NPC, 0.7f, 1.1f, 1, 0.6f, "Zenlenor", "Trump"); go.tag = "Hero"; var t = go.transform;
         Add<Sturdy>(go, s =>
         {
             (s.dustCloud, s.bloodSplash, s.gotRock, s.gotWood, s.smell, s.askFruitImage) = Kit(t);
@@ -131,7 +131,7 @@ public class Prefabs
     // Dinosaurs: enemies by difficulty (their index is their DinoType), and the two bosses
     static GameObject Dino((string name, float size, float walk, float run, float stamina, float strength, float trigger) s, int sound, bool credits, bool boss = false)
     {
-        var go = Creature(s.name, Layers.Enemy, boss ? 3.5f : 2.5f, boss ? 3 : 2, boss ? 150 : 60); var t = go.transform;
+        var go = Creature(s.name, Layers.Enemy, boss ? 3.5f : 2.5f, boss ? 3 : 2, boss ? 150 : 60, boss ? 1.2f : 0.8f); var t = go.transform;
         if (boss) go.tag = "Boss";
         Add<Dinosaur>(go, d =>
         {
@@ -146,7 +146,7 @@ public class Prefabs
     // Pet stages: the first escapes (no attack), the last hits all around and grows no more
     static GameObject Pet(int stage, float w, float h, float stamina, float strength, int grow)
     {
-        var go = Creature("Pet " + (stage + 1), Layers.Pet, w, h, 1 + stage * 5); var t = go.transform;
+        var go = Creature("Pet " + (stage + 1), Layers.Pet, w, h, 1 + stage * 5, 0.6f); var t = go.transform;
         Add<Pet>(go, p =>
         {
             p.dustCloud = Fx("Dust Cloud", t, 0, -h / 2); p.bloodSplash = Fx("Blood Splash", t, on: false); p.askFruitImage = Img("Ask Fruit", t, null, 0.4f, 0.4f, 0, h, false);
@@ -160,7 +160,7 @@ public class Prefabs
     // Chickens; the rooster is the one tagged Boss (it loads the boulder)
     GameObject Chicken(string name, bool boss)
     {
-        var go = Creature(name, Layers.Neutral, 0.5f, 0.5f, 1); var t = go.transform;
+        var go = Creature(name, Layers.Neutral, 0.5f, 0.5f, 1, 0.6f); var t = go.transform;
         if (boss) go.tag = "Boss";
         Add<Pterochicken>(go, c =>
         {
@@ -266,13 +266,14 @@ public class Prefabs
         return go;
     }
 
-    // Characters: upright body, capsule, animator with the layers the scripts ask for, audio, state machine
-    static GameObject Creature(string name, string layer, float w, float h, float mass, params string[] animatorLayers)
+    // Characters: upright body, capsule, animator with the layers the scripts ask for and the clips'
+    // lengths (a short hurt; the strike's event halfway through the attack), audio, state machine
+    static GameObject Creature(string name, string layer, float w, float h, float mass, float attack, params string[] animatorLayers)
     {
         var go = Img(name, null, layer, w, h);
         Add<Rigidbody2D>(go, b => { b.mass = mass; b.constraints = RigidbodyConstraints2D.FreezeRotation; b.freezeRotation = true; });
         Add<CapsuleCollider2D>(go, c => { c.size = new Vector2(w * 0.6f, h); c.direction = w > h ? CapsuleDirection2D.Horizontal : CapsuleDirection2D.Vertical; });
-        Add<Animator>(go, a => a.layers = new[] { "Base Layer" }.Concat(animatorLayers).ToArray());
+        Add<Animator>(go, a => { a.layers = new[] { "Base Layer" }.Concat(animatorLayers).ToArray(); a.clips = new[] { new Animator.Clip("doAttack", attack, attack / 2), new Animator.Clip("doHurt", 0.3f) }; });
         Add<AudioSource>(go, a => a.playOnAwake = false);
         Add<FSMOwner>(go);
         return go;

@@ -120,7 +120,9 @@ public static partial class Scenes
         Renderer(player, 0.6f, 1.2f).sortingLayerName = "Player";
         Add<Rigidbody2D>(player, r => { r.freezeRotation = true; r.collisionDetectionMode = CollisionDetectionMode2D.Continuous; });
         Add<CapsuleCollider2D>(player, c => c.size = new Vector2(0.5f, 1.2f));
-        Add<Animator>(player);
+        // The player's clips send the player's events; the strike lands partway through the attack
+        Add<Animator>(player, a => a.clips = new[] { new Animator.Clip("isWalking", 0.5f, 0, "WalkAnim"), new Animator.Clip("isRunning", 0.4f, 0, "RunAnim"),
+            new Animator.Clip("isKindling", 0.5f, 0, "KindleAnim"), new Animator.Clip("doAttack", 0.5f, 0.2f), new Animator.Clip("doHurt", 0.3f) });
         var detector = Obj("Detector", player.transform, Layers.Detector);
         Add<CircleCollider2D>(detector, c => { c.isTrigger = true; c.radius = 1; });
         Add<ParticleSystem>(detector);

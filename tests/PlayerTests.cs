@@ -42,6 +42,18 @@ public class PlayerTests
         Object.Instantiate(Closest(PoiType.Rock).element.GetComponent<Rock>().boulderPrefab, Body.transform.position + offset, Quaternion.identity);
 
     [Fact]
+    public void RunningPlaysTheRunSoundAndRaisesDust()
+    {
+        var runner = Play.Game(8);
+        runner.Command("axis Horizontal 1");
+        runner.Command("hold Fire3");
+        runner.RunFor(1);
+        var run = Controllers.audioController.sounds.Single(s => s.name == "Run");
+        Assert.True(run.source.isPlaying);
+        Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("Dust Cloud") && p.transform.parent == null);
+    }
+
+    [Fact]
     public void SmashingARockGivesItsStones()
     {
         var runner = Play.Game(8);

@@ -141,6 +141,45 @@ public class SceneTests
     }
 
     [Fact]
+    public void ThePauseMenusContinueGivesThePlayerBackItsMoves()
+    {
+        var runner = Play.Game(4);
+        runner.Command("hold Cancel");
+        runner.RunFor(0.5f);
+        runner.Command("release Cancel");
+        runner.Command("click PauseContinue");
+        Assert.Equal(1, Time.timeScale);
+        float x = Controllers.gameController.player.transform.position.x;
+        runner.Command("axis Horizontal -1");
+        runner.RunFor(2);
+        Assert.True(Controllers.gameController.player.transform.position.x < x - 2);
+    }
+
+    [Fact]
+    public void TheMenusDemoPlayerWalksPastPlantsAndTurnsBack()
+    {
+        // Seed 1 has a plant in its way at x 13.5; the demo player turns 200 units from its start
+        var runner = Play.Menu(1, tutorial: true);
+        var player = MenuControllers.menuController.player.transform;
+        runner.RunFor(200);
+        float far = player.position.x;
+        runner.RunFor(10);
+        Assert.True(far > 190);
+        Assert.True(player.position.x < far - 5);
+    }
+
+    [Fact]
+    public void QuittingFromTheMenuEndsTheRun()
+    {
+        var runner = new Runner(1, Play.Prefs());
+        var lines = Play.Capture();
+        try { runner.Run(new StringReader("9 click Quit\n30 dump\n")); }
+        finally { Simulation.Output = System.Console.WriteLine; }
+        Assert.True(Time.unscaledTime < 9.1f);
+        Assert.DoesNotContain(lines, l => l.Contains("dump"));
+    }
+
+    [Fact]
     public void TheEndShowsTheStoredStatisticsThenTheCredits()
     {
         var prefs = Play.Prefs();

@@ -158,11 +158,22 @@ namespace UnityEngine
 
     /// <summary>
     /// Keeps parameters and sends the animation events the scripts expose: trigger doX sends XAnim at
-    /// once and XComplete after the state's length; a bool that is on sends its XAnim once a length.
+    /// its clip's event time and XComplete after the clip's length; a bool that is on sends its XAnim
+    /// once a length. The clips are the scene's animation data; a state without one lasts
+    /// stateLength and sends XAnim at its start.
     /// </summary>
     public class Animator : Behaviour
     {
+        /// <summary>The clip of the state that a parameter starts: its length, and the event it sends when.</summary>
+        public struct Clip
+        {
+            public string state, anim;
+            public float length, at;
+            public Clip(string state, float length, float at = 0, string anim = null) { this.state = state; this.length = length; this.at = at; this.anim = anim; }
+        }
+
         public static float stateLength = 0.5f;
+        public Clip[] clips = new Clip[0];
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
         public string[] layers = new string[0];
@@ -171,6 +182,7 @@ namespace UnityEngine
         readonly List<(float time, string message)> queued = new List<(float, string)>();
         readonly Dictionary<string, float> loops = new Dictionary<string, float>();
         [NonSerialized] bool hooked;
+        [NonSerialized] Clip current;
 
         void Hook()
         {
@@ -185,6 +197,14 @@ namespace UnityEngine
             return n.Length == 0 ? n : char.ToUpper(n[0]) + n.Substring(1);
         }
 
+        Clip ClipOf(string parameter)
+        {
+            var clip = clips.FirstOrDefault(c => c.state == parameter);
+            if (clip.state == null) clip = new Clip(parameter, stateLength);
+            clip.anim ??= EventName(parameter) + "Anim";
+            return clip;
+        }
+
         public void SetTrigger(string name)
         {
             parameters[name] = true;
@@ -193,16 +213,18 @@ namespace UnityEngine
             var e = EventName(name);
             // A trigger set again while its state still plays does not restart it.
             if (queued.Any(q => q.message == e + "Complete")) return;
-            Simulation.Send(gameObject, e + "Anim", null);
-            queued.Add((Time.time + stateLength, e + "Complete"));
+            current = ClipOf(name);
+            if (current.at > 0) queued.Add((Time.time + current.at, current.anim));
+            else Simulation.Send(gameObject, current.anim, null);
+            queued.Add((Time.time + current.length, e + "Complete"));
         }
         public void ResetTrigger(string name) => parameters.Remove(name);
         public void SetBool(string name, bool value)
         {
             parameters[name] = value;
-            var e = EventName(name);
-            if (value && !loops.ContainsKey(e)) { Hook(); loops[e] = Time.time + stateLength; }
-            else if (!value) loops.Remove(e);
+            var clip = ClipOf(name);
+            if (value && !loops.ContainsKey(name)) { Hook(); loops[name] = Time.time + (clip.at > 0 ? clip.at : clip.length); }
+            else if (!value) loops.Remove(name);
         }
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[name] = value;
@@ -212,7 +234,8 @@ namespace UnityEngine
         public int GetLayerIndex(string name) => Array.IndexOf(layers, name);
         public void SetLayerWeight(int layer, float weight) => layerWeights[layer.ToString()] = weight;
         public float GetLayerWeight(int layer) => layerWeights.TryGetValue(layer.ToString(), out var w) ? w : 0f;
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { length = stateLength };
+        /// <summary>The state that the last trigger started.</summary>
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { length = current.state == null ? stateLength : current.length };
 
         void Tick()
         {
@@ -223,11 +246,12 @@ namespace UnityEngine
                 queued.Remove(q);
                 Simulation.Send(gameObject, q.message, null);
             }
-            foreach (var e in loops.Keys.ToList())
-                if (loops.TryGetValue(e, out var t) && t <= Time.time)
+            foreach (var name in loops.Keys.ToList())
+                if (loops.TryGetValue(name, out var t) && t <= Time.time)
                 {
-                    loops[e] = Time.time + stateLength;
-                    Simulation.Send(gameObject, e + "Anim", null);
+                    var clip = ClipOf(name);
+                    loops[name] = Time.time + clip.length;
+                    Simulation.Send(gameObject, clip.anim, null);
                 }
         }
     }

@@ -6,7 +6,8 @@
 // height, came down through it, or walks off it by a little), lands on top of another shape it
 // came down on, else is pushed out the shortest way; dynamic bodies never push each other.
 // Trigger pairs need a body that is not static, collision pairs a dynamic one, and layers that
-// meet (IgnoreLayerCollision). Relative velocity: this body's minus the other's, before the hit.
+// meet (IgnoreLayerCollision). Relative velocity: this body's minus the other's as the step began,
+// before this step's gravity (which the ground takes away from a resting body) and the hit.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -98,11 +99,11 @@ public static partial class Physics2D
         rb.grounded = false;
         if (rb.bodyType == RigidbodyType2D.Static) { rb.force = rb.hit = Vector2.zero; return; }
         if (rb.velocity != Vector2.zero || rb.force != Vector2.zero) rb.sleeping = false;
-        var v = rb.velocity;
+        var v = rb.hit = Free(rb, rb.velocity);
         if (rb.bodyType == RigidbodyType2D.Dynamic && !rb.sleeping)
             v = (v + (gravity * rb.gravityScale + rb.force / (rb.mass > 0 ? rb.mass : 1)) * dt) / (1 + rb.drag * dt);
         rb.force = Vector2.zero;
-        rb.velocity = rb.hit = v = Free(rb, v);
+        rb.velocity = v = Free(rb, v);
         if (!rb.sleeping) Push(rb, v * dt);
     }
     static void Push(Rigidbody2D rb, Vector2 d)
