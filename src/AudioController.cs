@@ -243,7 +243,7 @@ public class AudioController : Controller
             newSound.source.Play();
         }
 
-        DOTween.To(() => newSound.source.volume, x => newSound.source.volume = x, newSound.volume, 0.5f);
+        DOTween.To(() => newSound.source.volume, x => newSound.source.volume = x, settingsController.volume * newSound.volume, 0.5f);
 
         yield return new WaitForSeconds(0.5f);
     }

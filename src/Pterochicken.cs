@@ -215,11 +215,10 @@ public class Pterochicken : MonoBehaviour
         // Fly away
         while (scaryThings > 0)
         {
-            // Picks a direction by comparing x with half the terrain width, (xRight - xLeft) / 2,
-            // and not with its midpoint. The two agree only when xLeft is zero or the terrain is
-            // centred on it. The small upward speed of 0.25 keeps the bird rising while any threat
+            // Flies away from its side of the terrain, picked by comparing x with the terrain's
+            // midpoint. The small upward speed of 0.25 keeps the bird rising while any threat
             // remains in range.
-            rigidBody.velocity = new Vector2(transform.position.x > (terrainController.xRight - terrainController.xLeft)/2 ? -flySpeed : flySpeed, 0.25f);
+            rigidBody.velocity = new Vector2(transform.position.x > (terrainController.xRight + terrainController.xLeft)/2 ? -flySpeed : flySpeed, 0.25f);
             yield return null;
         }
     }

@@ -88,6 +88,23 @@ public class CreatureTests
     }
 
     [Fact]
+    public void FreedArnoldKillsACompyThatAttacksHim()
+    {
+        // Seed 4: with no time between the Compy's blows, Arnold never strikes back and dies
+        var runner = Play.Game(4);
+        var cave = Object.FindObjectsOfType<Cave>().Single(c => c.wns.activeSelf);
+        Put(Me, cave.transform.position.x - 3);
+        Assert.True(RunUntil(runner, () => Game.arnold != null, 3));
+        Put(Me, cave.transform.position.x - 30);
+        runner.RunFor(3);
+        var arnold = Game.arnold.GetComponent<Sturdy>();
+        var compy = Object.Instantiate(Object.FindObjectOfType<Lair>().enemies[0], Game.enemiesContainer.transform).GetComponent<Dinosaur>();
+        Put(compy.transform, arnold.transform.position.x + 1.5f);
+        Assert.True(RunUntil(runner, () => compy.stamina < 0, 10));
+        Assert.True(arnold.stamina > arnold.staminaMax / 2);
+    }
+
+    [Fact]
     public void ThePetAsksForFruitAndGrowsAfterEnough()
     {
         // Seed 7: the rooster is far away and drops nothing here. Each time the player walks off,
@@ -131,6 +148,28 @@ public class CreatureTests
     }
 
     [Fact]
+    public void AChickenRightOfTheMiddleFliesLeftWhenTwoThingsScareIt()
+    {
+        var runner = Play.Game(3);
+        var middle = (Terrain.xLeft + Terrain.xRight) / 2;
+        var chicken = Game.animalsContainer.GetComponentsInChildren<Pterochicken>().First();
+        var caveman = Game.cavemenContainer.GetComponentInChildren<Caveman>();
+        Put(chicken.transform, middle + 20);
+        Put(Me, middle + 21);
+        Put(caveman.transform, middle + 21.5f);
+        runner.RunFor(2);
+        Assert.True(chicken.transform.position.x < middle + 18);
+    }
+
+    [Fact]
+    public void TheRoosterLivesAsAChickenOnTheTurnsItDoesNotHunt()
+    {
+        var runner = Play.Game(3);
+        var rooster = Game.rooster.GetComponent<Animator>();
+        Assert.True(RunUntil(runner, () => rooster.GetBool("isWalk"), 60));
+    }
+
+    [Fact]
     public void TheRoosterDropsABoulderOverThePlayer()
     {
         // Seed 3: the rooster's top spot is close to the player, who stands still
@@ -146,16 +185,20 @@ public class CreatureTests
     }
 
     [Fact]
-    public void TheTutorialRunsFromTheBossVisitToTheCalmedLair()
+    public void TheTutorialRunsFromTheBossVisitToTheSafeCave()
     {
-        // Seed 25 is one the Tutor below survives; other seeds may see the player or Arnold killed
-        var tutor = new Tutor(Play.Game(25, tutorial: true));
+        // Seed 25 with Play at 11 s: the end boss once stood on the egg there and the visit never ended
+        var runner = Play.Menu(25, tutorial: true);
+        runner.RunUntil(11);
+        runner.Command("click Play");
+        runner.RunFor(8);
+        var tutor = new Tutor(runner);
         var lines = tutor.lines = Play.Capture();
-        POI lair;
-        try { lair = tutor.Play(); }
+        POI cave;
+        try { cave = tutor.Play(); }
         finally { Simulation.Output = Console.WriteLine; }
-        Assert.Contains(lines, l => l.Contains("EXPLORE, GROW YOUR TRIBE"));
-        Assert.NotNull(lair.safe);
+        Assert.Contains(lines, l => l.Contains("THE CAVE IS NOW SAFE"));
+        Assert.NotNull(cave.safe);
     }
 
     /// <summary>
@@ -167,7 +210,7 @@ public class CreatureTests
     {
         readonly Runner runner;
         public List<string> lines = new List<string>();
-        public readonly List<string> script = new List<string> { "9 click Play" };
+        public readonly List<string> script = new List<string> { "11 click Play" };
         bool smash, fight;
         static Player Player => Game.player.GetComponent<Player>();
 
@@ -241,12 +284,7 @@ public class CreatureTests
 
         static bool Empty(int i) => Terrain.PoiAtIndex(i) is POI p && p.type == PoiType.Empty && p.element == null;
 
-        /// <summary>An empty spot between empty neighbours near the station.</summary>
-        static POI Site(POI station) => Enumerable.Range(2, 18).SelectMany(d => new[] { station.index + d, station.index - d })
-            .Where(i => Empty(i - 1) && Empty(i) && Empty(i + 1)).Select(Terrain.PoiAtIndex).FirstOrDefault()
-            ?? throw new Exception("tutorial: no room for a campfire near the lair");
-
-        /// <summary>Plays to the end and gives the lair the tutorial had calmed.</summary>
+        /// <summary>Plays to the first campfire and gives the cave it made safe.</summary>
         public POI Play()
         {
             Wait(() => Player.canMove, 60, "the boss visit");
@@ -265,14 +303,7 @@ public class CreatureTests
             Wait(() => Shown("ASK FOR A CAMPFIRE"), 10, "clean the camp, gather");
             Ask(Terrain.PoiAtIndex(station.index + 2));
             Wait(() => Shown("WELL DONE"), 40, "build");
-            Wait(() => Shown("FOLLOW THE ALPHA CAVEMAN", 2), 60, "wait for Arnold");
-            Walk(Game.arnold.transform.position.x);
-            Wait(() => Shown("BUILD A CAMPFIRE CLOSE TO THE LAIR"), 90, "reach a lair");
-            var lair = Terrain.PoiCloseToX(Game.arnold.transform.position.x, PoiType.Lair);
-            Gather();
-            Ask(Site(lair));
-            Wait(() => Shown("EXPLORE, GROW YOUR TRIBE"), 40, "calm the lair");
-            return lair;
+            return station;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,24 @@ public class SettingsTests
     {
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         PlayerPrefs.DeleteAll();
+    }
+
+    [Fact]
+    public void TheBossMusicFadesInAtTheVolumeSetting()
+    {
+        var prefs = Play.Prefs();
+        var runner = Play.Menu(3, prefs);
+        runner.Command("click Options");
+        runner.Command("slider Volume 0.2");
+        runner.Command("click Back");
+        runner.RunFor(1);
+        runner.Command("click Play");
+        runner.RunFor(8);
+        var audio = Controllers.audioController;
+        audio.FadePlay("Theme", "Danger");
+        runner.RunFor(1.5f);
+        var danger = audio.sounds.Single(s => s.name == "Danger");
+        Assert.Equal(0.2f * danger.volume, danger.source.volume, 3);
     }
 
     [Fact]

@@ -1,8 +1,10 @@
 // Stand-in for the NodeCanvas library (NodeCanvas.Framework, NodeCanvas.StateMachines,
 // ParadoxNotion.Design): an owner that runs its state machine graph. The graph is the text
 // resource "<script type name>.fsm" in the owner script's assembly, one line per state in
-// priority order: "Condition -> Action [Action...]", a line without condition as the default,
-// "end" to stop. Conditions (bool) and actions (IEnumerator) are the script's methods, by name.
+// priority order: "Condition [chance] -> Action [Action...]", a line without condition as the
+// default, "end" to stop. Conditions (bool) and actions (IEnumerator) are the script's methods, and
+// a chance (0 to 1) the script's float field, by name: such a line is taken on that share of the
+// turns and stops no running actions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,7 +31,7 @@ namespace NodeCanvas.StateMachines
             {
                 var lines = Load(script.GetType());
                 if (lines == null) continue;
-                var conditions = lines.Select(l => l[0] == "" ? null : (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), script, Method(script, l[0]))).ToArray();
+                var conditions = lines.Select(l => Condition(script, l[0])).ToArray();
                 var actions = lines.Select(l => l.Skip(1).Select(a => a == "end" ? null : (Func<IEnumerator>)Delegate.CreateDelegate(typeof(Func<IEnumerator>), script, Method(script, a))).ToArray()).ToArray();
                 script.StartCoroutine(Run(script, conditions, actions));
                 return;
@@ -40,6 +42,17 @@ namespace NodeCanvas.StateMachines
         static MethodInfo Method(MonoBehaviour script, string name) =>
             script.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             ?? throw new MissingMethodException(script.GetType().Name, name);
+
+        /// <summary>A line's condition, told whether the graph is taking a turn (or checking a running line).</summary>
+        static Func<bool, bool> Condition(MonoBehaviour script, string text)
+        {
+            if (text == "") return null;
+            var parts = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var holds = (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), script, Method(script, parts[0]));
+            if (parts.Length == 1) return turn => holds();
+            var chance = script.GetType().GetField(parts[1]) ?? throw new MissingFieldException(script.GetType().Name, parts[1]);
+            return turn => turn && holds() && UnityEngine.Random.value < (float)chance.GetValue(script);
+        }
 
         static string[][] Load(Type type)
         {
@@ -53,9 +66,9 @@ namespace NodeCanvas.StateMachines
         }
 
         /// <summary>The first line, above limit, whose condition holds or that has none; else limit.</summary>
-        static int Pick(Func<bool>[] conditions, int limit)
+        static int Pick(Func<bool, bool>[] conditions, int limit, bool turn)
         {
-            for (int i = 0; i < limit; i++) if (conditions[i] == null || conditions[i]()) return i;
+            for (int i = 0; i < limit; i++) if (conditions[i] == null || conditions[i](turn)) return i;
             return limit;
         }
 
@@ -63,12 +76,12 @@ namespace NodeCanvas.StateMachines
         /// Picks a line when its actions end, a frame later; runs them in turn as coroutines on the
         /// script, and stops them at once when a line above turns true.
         /// </summary>
-        static IEnumerator Run(MonoBehaviour script, Func<bool>[] conditions, Func<IEnumerator>[][] actions)
+        static IEnumerator Run(MonoBehaviour script, Func<bool, bool>[] conditions, Func<IEnumerator>[][] actions)
         {
             while (true)
             {
                 yield return null;
-                int line = Pick(conditions, conditions.Length);
+                int line = Pick(conditions, conditions.Length, true);
                 if (line == conditions.Length) continue;
                 bool cut = false;
                 foreach (var action in actions[line])
@@ -76,7 +89,7 @@ namespace NodeCanvas.StateMachines
                     if (action == null) yield break;
                     var running = script.StartCoroutine(action());
                     do yield return null;
-                    while (!running.done && !(cut = Pick(conditions, line) < line));
+                    while (!running.done && !(cut = Pick(conditions, line, false) < line));
                     if (cut) { script.StopCoroutine(running); break; }
                 }
             }
