@@ -27,6 +27,16 @@ public class CreatureTests
         return done();
     }
 
+    /// <summary>The player frees Arnold at the cave the game points to, then walks off from it.</summary>
+    static Sturdy FreeArnold(Runner runner, float walkOff)
+    {
+        var cave = Object.FindObjectsOfType<Cave>().Single(c => c.wns.activeSelf);
+        Put(Me, cave.transform.position.x - 3);
+        Assert.True(RunUntil(runner, () => Game.arnold != null, 3));
+        Put(Me, cave.transform.position.x - walkOff);
+        return Game.arnold.GetComponent<Sturdy>();
+    }
+
     [Fact]
     public void ACavemanPicksFoodAndKindlesTorchesAtACampfire()
     {
@@ -51,12 +61,9 @@ public class CreatureTests
     public void ArnoldBuildsARequestedCampfireFromTheInventory()
     {
         var runner = Play.Game(3);
-        // The player frees Arnold at the cave the game points to, walks off from what spilt out,
-        // holds a campfire's materials and asks for one on an empty spot
-        var cave = Object.FindObjectsOfType<Cave>().Single(c => c.wns.activeSelf);
-        Put(Me, cave.transform.position.x - 3);
-        Assert.True(RunUntil(runner, () => Game.arnold != null, 3));
-        Put(Me, cave.transform.position.x - 20);
+        // The player frees Arnold, walks off from what spilt out, holds a campfire's materials and
+        // asks for one on an empty spot
+        FreeArnold(runner, 20);
         runner.RunFor(2);
         while (Inventory.Rocks() < Inventory.campfireRocks) Inventory.AddRock();
         while (Inventory.Woods() < Inventory.campfireWoods) Inventory.AddWood();
@@ -92,12 +99,8 @@ public class CreatureTests
     {
         // Seed 4: with no time between the Compy's blows, Arnold never strikes back and dies
         var runner = Play.Game(4);
-        var cave = Object.FindObjectsOfType<Cave>().Single(c => c.wns.activeSelf);
-        Put(Me, cave.transform.position.x - 3);
-        Assert.True(RunUntil(runner, () => Game.arnold != null, 3));
-        Put(Me, cave.transform.position.x - 30);
+        var arnold = FreeArnold(runner, 30);
         runner.RunFor(3);
-        var arnold = Game.arnold.GetComponent<Sturdy>();
         var compy = Object.Instantiate(Object.FindObjectOfType<Lair>().enemies[0], Game.enemiesContainer.transform).GetComponent<Dinosaur>();
         Put(compy.transform, arnold.transform.position.x + 1.5f);
         Assert.True(RunUntil(runner, () => compy.stamina < 0, 10));

@@ -222,8 +222,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value)
         {
             parameters[name] = value;
-            var clip = ClipOf(name);
-            if (value && !loops.ContainsKey(name)) { Hook(); loops[name] = Time.time + (clip.at > 0 ? clip.at : clip.length); }
+            if (value && !loops.ContainsKey(name)) { Hook(); var clip = ClipOf(name); loops[name] = Time.time + (clip.at > 0 ? clip.at : clip.length); }
             else if (!value) loops.Remove(name);
         }
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
