@@ -84,7 +84,7 @@ public class Prefabs
         cave = Template(cv);
         var lr = Img("Lair", null, null, 3, 2); Body(lr, gravity: 0); Add<Animator>(lr);
         Add<Lair>(lr, l => { l.pointer = Img("Pointer", lr.transform, null, 0.5f, 0.5f, 0, 2.5f, false); l.musicTrigger = Music(lr.transform); l.midBossPrefab = midBoss;
-            l.endBossPrefab = endBoss; l.enemies = enemies; l.timeRespawn = 90; l.timeRespawnMin = 30; l.timeReductionPerCicle = 0.1f; });
+            l.endBossPrefab = endBoss; l.enemies = enemies; l.timeRespawn = 240; l.timeRespawnMin = 60; l.timeReductionPerCicle = 0.1f; });
         lair = Template(lr);
         var rs = Img("Rest", null, Layers.Rest, 3, 2); Box(rs, 3, 2, 1, true); rest = Template(rs);
 

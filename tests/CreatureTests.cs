@@ -188,7 +188,7 @@ public class CreatureTests
     }
 
     [Fact]
-    public void TheTutorialRunsFromTheBossVisitToTheSafeCave()
+    public void TheTutorialRunsFromTheBossVisitToTheCalmedLair()
     {
         // Seed 25 with Play at 11 s: the end boss once stood on the egg there and the visit never ended
         var runner = Play.Menu(25, tutorial: true);
@@ -197,11 +197,11 @@ public class CreatureTests
         runner.RunFor(8);
         var tutor = new Tutor(runner);
         var lines = tutor.lines = Play.Capture();
-        POI cave;
-        try { cave = tutor.Play(); }
+        POI lair;
+        try { lair = tutor.Play(); }
         finally { Simulation.Output = Console.WriteLine; }
         Assert.Contains(lines, l => l.Contains("THE CAVE IS NOW SAFE"));
-        Assert.NotNull(cave.safe);
+        Assert.NotNull(lair.safe);
     }
 
     /// <summary>
@@ -215,6 +215,7 @@ public class CreatureTests
         public List<string> lines = new List<string>();
         public readonly List<string> script = new List<string> { "11 click Play" };
         bool smash, fight;
+        string want = "0", axis = "0";
         static Player Player => Game.player.GetComponent<Player>();
 
         public Tutor(Runner runner) { this.runner = runner; }
@@ -227,14 +228,21 @@ public class CreatureTests
 
         bool Shown(string text, int times = 1) => lines.Count(l => l.Contains(text)) >= times;
 
+        /// <summary>Runs, then strikes at a dinosaur or a live plant that is close, stepping up to the dinosaur.</summary>
         void Step(float seconds)
         {
             runner.RunFor(seconds);
             if (Player.stamina < 0) throw new Exception("tutorial: the player died");
-            fight = Game.enemiesContainer.GetComponentsInChildren<Dinosaur>().Any(d =>
-                d.gameObject.layer == LayerMask.NameToLayer(Layers.Enemy) && Mathf.Abs(d.transform.position.x - Me.position.x) < 2.5f);
+            bool Live(Component c, float reach) => c.gameObject.layer == LayerMask.NameToLayer(Layers.Enemy) && Mathf.Abs(c.transform.position.x - Me.position.x) < reach;
+            var foe = Game.enemiesContainer.GetComponentsInChildren<Dinosaur>().Where(d => Live(d, 2.5f)).OrderBy(d => Mathf.Abs(d.transform.position.x - Me.position.x)).FirstOrDefault();
+            fight = foe != null || Object.FindObjectsOfType<Plant>().Any(p => Live(p, 1.7f));
             if ((smash || fight) != Input.GetButton("Fire1")) Command(smash || fight ? "hold Fire1" : "release Fire1");
+            float dx = foe != null ? foe.transform.position.x - Me.position.x : 0;
+            Axis(fight ? (Mathf.Abs(dx) > 1.3f ? (dx > 0 ? "1" : "-1") : "0") : want);
         }
+
+        void Axis(string a) { if (a != axis) Command("axis Horizontal " + (axis = a)); }
+        void Want(string a) { want = a; if (!fight) Axis(a); }
 
         bool Until(Func<bool> done, float seconds, float step = 0.1f)
         {
@@ -245,9 +253,9 @@ public class CreatureTests
         void Walk(float x, Func<bool> stop = null)
         {
             bool right = x > Me.position.x;
-            Command("axis Horizontal " + (right ? "1" : "-1"));
+            Want(right ? "1" : "-1");
             Until(() => (right ? Me.position.x >= x : Me.position.x <= x) || (stop?.Invoke() ?? false), 120, Runner.Step);
-            Command("axis Horizontal 0");
+            Want("0");
         }
 
         /// <summary>Waits for the game, pacing to and fro so that nothing dropped from the sky lands on the player.</summary>
@@ -285,9 +293,28 @@ public class CreatureTests
             Command("axis Vertical 0");
         }
 
+        /// <summary>Runs a little ahead of Arnold, walking where boulders lie and eating on the way when tired.</summary>
+        void Follow(Func<bool> done, float seconds)
+        {
+            float end = Time.time + seconds;
+            for (bool run = false; !done(); Step(0.1f))
+            {
+                if (Time.time > end || Game.arnold == null) throw new Exception("tutorial stuck at: follow Arnold to the lair");
+                float ahead = Game.arnold.GetComponent<Rigidbody2D>().velocity.x, d = Game.arnold.transform.position.x - Me.position.x + (Mathf.Abs(ahead) > 1 ? Mathf.Sign(ahead) * 2.5f : 0);
+                Want(Mathf.Abs(d) > 1 ? (d > 0 ? "1" : "-1") : "0");
+                bool r = Mathf.Abs(d) > 2 && Player.stamina > 30 && !Object.FindObjectsOfType<Boulder>().Any(b => Mathf.Abs(b.transform.position.x - Me.position.x) < 4);
+                if (r != run) Command((run = r) ? "hold Fire3" : "release Fire3");
+                var food = Terrain.PoiCloseToX(Me.position.x);
+                if (Player.stamina < 70 && food.type == PoiType.Food && Mathf.Abs(food.transform.position.x - Me.position.x) < 0.5f && !fight)
+                { Want("0"); Command("axis Vertical -1"); Step(0.3f); Command("axis Vertical 0"); }
+            }
+            Want("0");
+            if (Input.GetButton("Fire3")) Command("release Fire3");
+        }
+
         static bool Empty(int i) => Terrain.PoiAtIndex(i) is POI p && p.type == PoiType.Empty && p.element == null;
 
-        /// <summary>Plays to the first campfire and gives the cave it made safe.</summary>
+        /// <summary>Plays through the tutorial and gives the lair it calmed.</summary>
         public POI Play()
         {
             Wait(() => Player.canMove, 60, "the boss visit");
@@ -306,7 +333,19 @@ public class CreatureTests
             Wait(() => Shown("ASK FOR A CAMPFIRE"), 10, "clean the camp, gather");
             Ask(Terrain.PoiAtIndex(station.index + 2));
             Wait(() => Shown("WELL DONE"), 40, "build");
-            return station;
+            Assert.NotNull(station.safe);
+            Gather();
+            Wait(() => Shown("FOLLOW THE ALPHA", 2), 60, "Arnold to the lair");
+            Follow(() => Shown("BUILD A CAMPFIRE CLOSE"), 240);
+            // A spot within the campfire's reach of the lair, as far from it as that allows, with a POI 1 away on each side
+            var lair = Terrain.PoiCloseToX(Game.arnold.transform.position.x, PoiType.Lair);
+            int side = Me.position.x < lair.transform.position.x ? 1 : -1;
+            var spot = Enumerable.Range(2, 30).Select(k => Terrain.PoiAtIndex(lair.index + k * side)).Last(p => p != null && Mathf.Abs(p.transform.position.x - lair.transform.position.x) < Terrain.campfireSafeSide
+                && Terrain.PoiAtIndex(p.index - 1).transform.position.x - Terrain.PoiAtIndex(p.index + 1).transform.position.x == 2);
+            for (int i = -1; i <= 1; i++) if (!Empty(spot.index + i)) Clear(Terrain.PoiAtIndex(spot.index + i));
+            Ask(spot);
+            Wait(() => Shown("EXPLORE, GROW YOUR TRIBE"), 60, "calm the lair");
+            return lair;
         }
     }
 }

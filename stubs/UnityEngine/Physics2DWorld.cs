@@ -18,7 +18,7 @@ namespace UnityEngine;
 // also keeps its points, its core being its bounds. Flags as of the last fill.
 internal sealed class Shape2D
 {
-    static int count;
+    internal static int count;
     internal readonly int id = ++count;
     internal Collider2D c;
     internal Rigidbody2D body;
@@ -49,6 +49,14 @@ public static partial class Physics2D
     static float dt;
 
     sealed class Pair { internal Shape2D a, b; internal bool trigger; internal int seen; internal long key; }
+
+    // A scene load ends all objects: numbering and step counts start again, so a run goes the same
+    // whatever ran before it in the process.
+    internal static void Clear()
+    {
+        registered.Clear(); pairs.Clear(); cells.Clear();
+        Shape2D.count = steps = marks = 0; frame = -1;
+    }
 
     public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
     {

@@ -54,7 +54,7 @@ namespace UnityEngine
         {
             foreach (var go in objects.ToList()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); doomed.Clear(); pending.Clear();
-            LateStep = null;
+            LateStep = null; Physics2D.Clear();
         }
 
         static bool Live(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy;
