@@ -205,9 +205,9 @@ public class CreatureTests
     }
 
     /// <summary>
-    /// Plays the tutorial by input only, as a person would: walks, smashes, gathers, marks campfires
-    /// and waits for the game's prompts, striking at dinosaurs that come close and pacing while
-    /// it waits. Commands are kept with their times, so the run can be replayed by the start.
+    /// Plays the tutorial by input only, as a person would: walks, smashes, gathers, follows Arnold,
+    /// marks campfires and waits for the game's prompts, striking at dinosaurs and plants that come
+    /// close and pacing while it waits. Commands are kept with their times, so the run can be replayed by the start.
     /// </summary>
     class Tutor
     {
