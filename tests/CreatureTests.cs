@@ -271,11 +271,13 @@ public class CreatureTests
         {
             float x = poi.transform.position.x;
             Walk(x);
-            if (poi.type == PoiType.Food) { Command("axis Vertical -1"); Step(0.3f); Command("axis Vertical 0"); }
+            if (poi.type == PoiType.Food) Eat();
             else { smash = true; Until(() => poi.type == PoiType.Empty, 40); smash = false; }
             Step(1.5f);
             Walk(x - 2.5f); Walk(x + 2.5f); Walk(x);
         }
+
+        void Eat() { Command("axis Vertical -1"); Step(0.3f); Command("axis Vertical 0"); }
 
         void Gather()
         {
@@ -306,7 +308,7 @@ public class CreatureTests
                 if (r != run) Command((run = r) ? "hold Fire3" : "release Fire3");
                 var food = Terrain.PoiCloseToX(Me.position.x);
                 if (Player.stamina < 70 && food.type == PoiType.Food && Mathf.Abs(food.transform.position.x - Me.position.x) < 0.5f && !fight)
-                { Want("0"); Command("axis Vertical -1"); Step(0.3f); Command("axis Vertical 0"); }
+                { Want("0"); Eat(); }
             }
             Want("0");
             if (Input.GetButton("Fire3")) Command("release Fire3");
