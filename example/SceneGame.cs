@@ -122,7 +122,8 @@ public static partial class Scenes
         Add<CapsuleCollider2D>(player, c => c.size = new Vector2(0.5f, 1.2f));
         // The player's clips send the player's events; the strike lands partway through the attack
         Add<Animator>(player, a => a.clips = new[] { new Animator.Clip("isWalking", 0.5f, 0, "WalkAnim"), new Animator.Clip("isRunning", 0.4f, 0, "RunAnim"),
-            new Animator.Clip("isKindling", 0.5f, 0, "KindleAnim"), new Animator.Clip("doAttack", 0.5f, 0.2f), new Animator.Clip("doHurt", 0.3f) });
+            new Animator.Clip("isKindling", 0.5f, 0, "KindleAnim"), new Animator.Clip("doAttack", 0.5f, 0.2f), new Animator.Clip("doHurt", 0.3f),
+            new Animator.Clip("doDeath", Animator.stateLength, last: true) });
         var detector = Obj("Detector", player.transform, Layers.Detector);
         Add<CircleCollider2D>(detector, c => { c.isTrigger = true; c.radius = 1; });
         Add<ParticleSystem>(detector);

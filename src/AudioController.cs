@@ -227,8 +227,8 @@ public class AudioController : Controller
     }
 
     /// <summary>
-    /// Fades the old sound out over 0.5 s, then fades the new one in to its base volume over 0.5 s,
-    /// without the global volume factor or jitter.
+    /// Fades the old sound out over 0.5 s, then fades the new one in to the volume setting times its
+    /// base volume over 0.5 s, without jitter.
     /// </summary>
     IEnumerator FadeAndPlay(Sound oldSound, Sound newSound)
     {

@@ -630,9 +630,9 @@ public class Player: MonoBehaviour
         // lethal.
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
         bloodSplash.SetActive(false);
-        // A negative stamina eats a stored fruit to revive at full stamina and damages enemies
-        // within 3 units; with no fruit, the player dies.
-        if (stamina < 0 && gameObject.layer != LayerMask.NameToLayer("Neutral"))
+        // A stamina of zero or below eats a stored fruit to revive at full stamina and damages
+        // enemies within 3 units; with no fruit, the player dies.
+        if (stamina <= 0 && gameObject.layer != LayerMask.NameToLayer("Neutral"))
         {
             if (inventoryController.Fruits() > 0)
             {

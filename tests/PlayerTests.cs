@@ -141,6 +141,31 @@ public class PlayerTests
     }
 
     [Fact]
+    public void AHitToExactlyZeroStaminaEatsAFruit()
+    {
+        var runner = Play.Game(8);
+        Inventory.AddFruit();
+        Me.stamina = 5;
+        Me.DinosaurDamage(5);
+        runner.RunFor(1);
+        Assert.Equal(0, Inventory.Fruits());
+        Assert.Equal(Me.staminaMax, Me.stamina);
+    }
+
+    [Fact]
+    public void APlayerWhoDiesWalkingTakesNoMoreSteps()
+    {
+        var runner = Play.Game(8);
+        var walk = Controllers.audioController.sounds.Single(s => s.name == "Walk").source;
+        runner.Command("axis Horizontal 1");
+        runner.RunFor(1);
+        Me.DinosaurDamage(Me.stamina);
+        runner.RunFor(2);
+        Assert.Equal(LayerMask.NameToLayer("Neutral"), Body.layer);
+        for (float t = 0; t < 3; t += 0.1f, runner.RunFor(0.1f)) Assert.False(walk.isPlaying, "Walk at " + Time.time);
+    }
+
+    [Fact]
     public void TheRestHealsThroughTheDetector()
     {
         var runner = Play.Game(8);

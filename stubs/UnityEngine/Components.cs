@@ -164,12 +164,13 @@ namespace UnityEngine
     /// </summary>
     public class Animator : Behaviour
     {
-        /// <summary>The clip of the state that a parameter starts: its length, and the event it sends when.</summary>
+        /// <summary>The clip of the state that a parameter starts: its length, and the event it sends when; nothing plays after a last state.</summary>
         public struct Clip
         {
             public string state, anim;
             public float length, at;
-            public Clip(string state, float length, float at = 0, string anim = null) { this.state = state; this.length = length; this.at = at; this.anim = anim; }
+            public bool last;
+            public Clip(string state, float length, float at = 0, string anim = null, bool last = false) { this.state = state; this.length = length; this.at = at; this.anim = anim; this.last = last; }
         }
 
         public static float stateLength = 0.5f;
@@ -212,8 +213,9 @@ namespace UnityEngine
             Hook();
             var e = EventName(name);
             // A trigger set again while its state still plays does not restart it.
-            if (queued.Any(q => q.message == e + "Complete")) return;
+            if (current.last || queued.Any(q => q.message == e + "Complete")) return;
             current = ClipOf(name);
+            if (current.last) { queued.Clear(); loops.Clear(); }
             if (current.at > 0) queued.Add((Time.time + current.at, current.anim));
             else Simulation.Send(gameObject, current.anim, null);
             queued.Add((Time.time + current.length, e + "Complete"));
@@ -222,7 +224,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value)
         {
             parameters[name] = value;
-            if (value && !loops.ContainsKey(name)) { Hook(); var clip = ClipOf(name); loops[name] = Time.time + (clip.at > 0 ? clip.at : clip.length); }
+            if (value && !current.last && !loops.ContainsKey(name)) { Hook(); var clip = ClipOf(name); loops[name] = Time.time + (clip.at > 0 ? clip.at : clip.length); }
             else if (!value) loops.Remove(name);
         }
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
