@@ -161,7 +161,7 @@ public class PlayerTests
         runner.RunFor(1);
         Me.DinosaurDamage(Me.stamina);
         runner.RunFor(2);
-        Assert.Equal(LayerMask.NameToLayer("Neutral"), Body.layer);
+        Assert.Equal(LayerMask.NameToLayer(Layers.Neutral), Body.layer);
         for (float t = 0; t < 3; t += 0.1f, runner.RunFor(0.1f)) Assert.False(walk.isPlaying, "Walk at " + Time.time);
     }
 
