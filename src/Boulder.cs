@@ -63,7 +63,7 @@ public class Boulder : MonoBehaviour
 
     void Harvest()
     {
-        Controllers.audioController.PlayAtSource("RockDestroyed", this.GetComponent<AudioSource>());
+        Controllers.audioController.Play("RockDestroyed");
 
         int spawnMin = collectableMin;
         int spawnMax = collectableMax;

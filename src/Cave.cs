@@ -166,8 +166,9 @@ public class Cave : MonoBehaviour
             go.GetComponent<Rigidbody2D>().AddForce(new Vector2(Random.Range(-collectableSpawnForceX, collectableSpawnForceX), collectableSpawnForceY + Random.Range(-1f, 1f)));
         }
 
-        // Waits for the length of the explosion state before hiding the object; this is read in
-        // the frame the trigger is set, so it may be the previous state's length.
+        // Waits for the length of the explosion state before hiding the object; it is read a frame
+        // after the trigger is set, once the animator has entered that state.
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
 
         Controllers.uiController.Pointer();

@@ -612,7 +612,8 @@ public class Caveman : MonoBehaviour
     if (torches > 0 || rocks > 0)
     {
       animator.SetTrigger("doAttack");
-      // Waits the length of whatever state layer 0 is in this frame.
+      // Waits the length of the state the trigger started, read on the next frame.
+      yield return null;
       yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
   }
@@ -671,12 +672,14 @@ public class Caveman : MonoBehaviour
     stamina -= damage;
     damage = 0f;
     animator.SetTrigger("doHurt");
+    yield return null;
     yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
   }
 
   public IEnumerator Death()
   {
     animator.SetTrigger("doDeath");
+    yield return null;
     yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     Controllers.settingsController.stats.cavemenKilled++;
     Destroy(gameObject);
@@ -724,9 +727,9 @@ public class Caveman : MonoBehaviour
   IEnumerator DustCloud()
   {
     var dust = Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
-    yield return new WaitForSeconds(2f);
-    // The dust cloud lives 2 seconds, even if the caveman dies sooner.
-    Destroy(dust);
+    // The dust cloud lives 2 seconds, even if the caveman dies sooner: the engine removes it.
+    Destroy(dust, 2f);
+    yield break;
   }
 
   IEnumerator FlashColor(Color target)

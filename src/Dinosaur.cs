@@ -213,8 +213,8 @@ public class Dinosaur : MonoBehaviour {
 	private IEnumerator DustCloud () {
 		// Spawned at the template's current pose and removed after 2 s.
 		GameObject dust = Object.Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
-		yield return new WaitForSeconds(2f);
-		Object.Destroy(dust);
+		Object.Destroy(dust, 2f);
+		yield break;
 	}
 
 	private IEnumerator Fire () {
@@ -281,6 +281,7 @@ public class Dinosaur : MonoBehaviour {
 		Controllers.gameController.BossArrived(true);
 		animator.SetTrigger("doAttack");
 		// BossHasKilled fires 0.1 s before the measured clip length runs out.
+		yield return null;
 		yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length - 0.1f);
 		Controllers.gameController.BossHasKilled(true);
 		yield return new WaitForSeconds(0.1f);
@@ -324,6 +325,7 @@ public class Dinosaur : MonoBehaviour {
 		animator.SetBool("isWalk", false);
 		animator.SetBool("isRun", false);
 		animator.SetTrigger("doAttack");
+		yield return null;
 		yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
 	}
 
@@ -334,6 +336,7 @@ public class Dinosaur : MonoBehaviour {
 		stamina -= hurt;
 		hurt = 0f;
 		animator.SetTrigger("doHurt");
+		yield return null;
 		yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
 	}
 

@@ -64,9 +64,8 @@ public class Endgame : MonoBehaviour
 
 	void Update()
 	{
-		// GetKey is true on every frame the key is held, so a new fade and load are queued each
-		// frame until the scene changes.
-		if(Input.GetKey(KeyCode.Escape)) {
+		// GetKeyDown is true only on the frame the key goes down, so one fade and load are queued.
+		if(Input.GetKeyDown(KeyCode.Escape)) {
 			audioSource.DOFade(0f, 0.5f).OnComplete(() => {
 				SceneManager.LoadScene(1);
 			});

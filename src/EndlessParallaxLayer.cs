@@ -37,12 +37,12 @@ public class EndlessParallaxLayer : MonoBehaviour
 			image1.name = image.name + " Clone 1";
 			// The clones sit one width left and right of the original so the three tiles cover 3 ×
 			// size.
-			image1.transform.localPosition = new Vector2(image.transform.localPosition.x - size, image.transform.position.y);
+			image1.transform.localPosition = new Vector2(image.transform.localPosition.x - size, image.transform.localPosition.y);
 
 			image2 = Instantiate(image);
 			image2.transform.parent = transform;
 			image2.name = image.name + " Clone 2";
-			image2.transform.localPosition = new Vector2(image.transform.localPosition.x + size, image.transform.position.y);
+			image2.transform.localPosition = new Vector2(image.transform.localPosition.x + size, image.transform.localPosition.y);
 		}
     }
 

@@ -532,10 +532,13 @@ public class GameController : Controller
             cm.StartWaiting();
             animator.SetBool("isTmp", true);
 
-            POI right = terrainController.PoiAtIndex(station.index + 1);
-            Caveman cm2 = initCavemen[1].GetComponent<Caveman>();
-            initCavemen[1].transform.position = new Vector2(right.transform.position.x, right.transform.position.y + 0.5f);
-            cm2.StartWaiting();
+            if (initCavemen.Count > 1)
+            {
+                POI right = terrainController.PoiAtIndex(station.index + 1);
+                Caveman cm2 = initCavemen[1].GetComponent<Caveman>();
+                initCavemen[1].transform.position = new Vector2(right.transform.position.x, right.transform.position.y + 0.5f);
+                cm2.StartWaiting();
+            }
 
             if (initCavemen.Count > 2)
             {

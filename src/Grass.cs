@@ -20,8 +20,8 @@ public class Grass : MonoBehaviour
     {
         spriteRenderer = GetComponent<SpriteRenderer>();
         spriteRenderer.flipX = Random.value < 0.5f;
-        // Range's int upper bound is exclusive, so the last sprite in images is never chosen.
-        spriteRenderer.sprite = images[Random.Range(0, images.Length - 1)];
+        // Range's int upper bound is exclusive, so any sprite in images can be chosen.
+        spriteRenderer.sprite = images[Random.Range(0, images.Length)];
         transform.localScale *= Random.Range(0.85f, 1.25f);
     }
 

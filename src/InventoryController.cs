@@ -93,8 +93,10 @@ public class InventoryController : Controller {
         int num = Woods();
 
         if(num > 0) {
-            // The log flies to the campfire's icon and is destroyed there, as CampfireBuild does.
+            // The log leaves the basket, flies to the campfire's icon and is destroyed there, as
+            // CampfireBuild does.
             Transform wood = woodsContainer.transform.GetChild(0);
+            wood.SetParent(null);
             wood.DOMove(iconPosition, 0.6f).OnComplete(delegate {
                 Destroy(wood.gameObject);
             });
@@ -134,9 +136,8 @@ public class InventoryController : Controller {
     }
 
     /// <summary>
-    /// Items are destroyed only when their 0.6 s tween ends, so for that time they still count
-    /// toward Rocks() and Woods(), and a second call inside the window can pass CampfireCheck and
-    /// pick up the same children again.
+    /// Items leave their container as their 0.6 s tween starts and are destroyed when it ends, so
+    /// a second call inside the window counts only what is left.
     /// </summary>
     public bool CampfireBuild(Vector2 position) {
         if(CampfireCheck()) {
@@ -144,12 +145,14 @@ public class InventoryController : Controller {
             // CampfireCheck has already made sure that many exist.
             for(int i = campfireRocks - 1; i >= 0 ; i--) {
                 Transform rock = rocksContainer.transform.GetChild(i);
+                rock.SetParent(null);
                 rock.DOMove(position, 0.6f).OnComplete(delegate {
                     Destroy(rock.gameObject);
                 });
             }
             for(int i = campfireWoods - 1; i >= 0 ; i--) {
                 Transform wood = woodsContainer.transform.GetChild(i);
+                wood.SetParent(null);
                 wood.DOMove(position, 0.6f).OnComplete(delegate {
                     Destroy(wood.gameObject);
                 });

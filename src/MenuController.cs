@@ -609,6 +609,8 @@ public class MenuController : Controller
                     hint.anchoredPosition = originalPosition;
                 });
             }
+            // Each round gives back at least one frame, so an empty hint list does not freeze the game.
+            yield return null;
         }
     }
 }

@@ -60,6 +60,7 @@ public class Pet : MonoBehaviour
     [SerializeField]
     private Need currentNeed;
     private Collider2D[] closeEnemies = new Collider2D[8];
+    private int enemies;
     private GameObject attackTarget, closestEnemy;
     public float stamina;
     [SerializeField]
@@ -93,7 +94,7 @@ public class Pet : MonoBehaviour
         // find nearby attackable targets
         closestEnemy = ClosestEnemy();
         // attackTarget is only updated when the closest enemy has a capsule collider; otherwise it
-        // keeps its previous value.
+        // keeps its previous value. With no enemy near, it is cleared.
         if (strengthAttack > 0 && closestEnemy != null && closestEnemy.layer == LayerMask.NameToLayer("Enemy")) {
             CapsuleCollider2D collider = closestEnemy.GetComponent<CapsuleCollider2D>();
             if (collider != null) {
@@ -103,6 +104,8 @@ public class Pet : MonoBehaviour
                 else
                     attackTarget = null;
             }
+        } else {
+            attackTarget = null;
         }
         // asks for food if starving
         if (currentNeed == Need.Nothing && (stamina <= staminaAskFruit || hungryTime > askTime)) {
@@ -152,9 +155,9 @@ public class Pet : MonoBehaviour
     public void AttackAnim()
     {
         if (multipleHit) {
-            // The buffer can still hold colliders from an earlier, larger overlap query, and this
-            // loop reads all eight slots.
-            for (int i = 0; i < closeEnemies.Length; i++) {
+            // The buffer can still hold colliders from an earlier, larger overlap query, so this
+            // loop reads only the slots the last query filled.
+            for (int i = 0; i < enemies; i++) {
                 // Only horizontal distance is tested here, not the collider-to-collider distance
                 // used in Update.
                 if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) < attackDistance) {
@@ -226,8 +229,8 @@ public class Pet : MonoBehaviour
 
     public bool ShouldDie()
     {
-        // Stamina at exactly zero does not trigger death; it has to drop below zero.
-        return stamina < 0;
+        // Stamina at zero or below triggers death, as Hurt skips its trigger there.
+        return stamina <= 0;
     }
 
     public bool ShouldAttack()
@@ -301,8 +304,9 @@ public class Pet : MonoBehaviour
         damage = 0;
         if (stamina > 0)
             animator.SetTrigger("doHurt");        
-        // This waits for the length of whichever state the animator is in on this frame, which may
-        // still be the previous one.
+        // This waits for the length of the state the animator is in on the next frame, the hurt
+        // state when its trigger was set.
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 
@@ -329,14 +333,15 @@ public class Pet : MonoBehaviour
         animator.SetBool("isWalk", false);
         animator.SetBool("isRun", false);
         animator.SetTrigger("doAttack");
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 
     private IEnumerator DustCloud()
     {
         GameObject dust = Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
-        yield return new WaitForSeconds(2);
-        Destroy(dust);
+        Destroy(dust, 2);
+        yield break;
     }
 
     private IEnumerator FlashColor(Color target)
@@ -392,7 +397,7 @@ public class Pet : MonoBehaviour
     private GameObject ClosestEnemy()
     {
         GameObject closest = null;
-        int enemies = Physics2D.OverlapCircleNonAlloc(transform.position, triggerDistance, 	closeEnemies, LayerMask.GetMask("Enemy"));
+        enemies = Physics2D.OverlapCircleNonAlloc(transform.position, triggerDistance, 	closeEnemies, LayerMask.GetMask("Enemy"));
         if (enemies > 0) {
             // The starting point sits triggerDistance away on x, so any enemy the overlap finds
             // will replace it.

@@ -42,9 +42,9 @@ public class Plant : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D collision)
     {
-        // Boulder hits are checked before the Enemy-layer test, so a plant already burning can
-        // still explode.
-        if (collision.gameObject.layer == LayerMask.NameToLayer("Boulder")) {
+        // Only a live plant with a location explodes from a boulder; Explosion and Fire move it
+        // off the Enemy layer, so a burning or exploding plant is not destroyed twice.
+        if (collision.gameObject.layer == LayerMask.NameToLayer("Boulder") && location != null && gameObject.layer == LayerMask.NameToLayer("Enemy")) {
             if (collision.relativeVelocity.magnitude >= boulderMagnitudeMin) {
                 StartCoroutine(Explosion());
             }
@@ -106,8 +106,8 @@ public class Plant : MonoBehaviour
         animator.SetTrigger("doDeath");
         audioController.PlayAtSource("Hit Plant", audioSource);
         explosion.SetActive(true);
-        // The wait uses the animator state read right after setting the trigger, which may still
-        // be the attack or idle state.
+        // The wait uses the animator state read a frame after setting the trigger, the death state.
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
         spriteRenderer.DOColor(new Color(spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, 0), 0.25f);
         yield return new WaitForSeconds(0.25f);

@@ -225,9 +225,11 @@ public class Player: MonoBehaviour
             else
             {
                 // Carrying drains stamina; the clamp keeps it from going below 0, and the upper
-                // bound is the current value, so it never rises.
+                // bound is the current value, so it never rises. Reaching 0 runs the revival or
+                // death path, as a hit to 0 does.
                 stamina = Mathf.Clamp(stamina - Time.deltaTime * staminaHoldDecrease, 0, stamina);
                 uiController.Stamina(stamina / staminaMax);
+                if (stamina == 0) StartCoroutine(BloodSplash());
             }
             FlipX();
         }
@@ -425,7 +427,10 @@ public class Player: MonoBehaviour
             if (boulderHolded != null)
             {
                 boulderHolded.transform.parent = null;
-                boulderHolded.GetComponent<CircleCollider2D>().enabled = true;
+                foreach (CircleCollider2D col in boulderHolded.GetComponents<CircleCollider2D>())
+                {
+                    col.enabled = true;
+                }
                 Rigidbody2D rb = boulderHolded.GetComponent<Rigidbody2D>();
                 rb.bodyType = RigidbodyType2D.Dynamic;
                 if (inputController.Horizontal() > 0)
@@ -504,7 +509,7 @@ public class Player: MonoBehaviour
             boulderHolded = boulderClose;
             audioController.PlayOnce("Pant");
             // All circle colliders are turned off while carrying so the boulder does not collide
-            // with the player; a throw enables only the first one.
+            // with the player; a throw turns them all back on.
             foreach (CircleCollider2D col in boulderHolded.GetComponents<CircleCollider2D>())
             {
                 col.enabled = false;
@@ -626,8 +631,9 @@ public class Player: MonoBehaviour
     {
         bloodSplash.SetActive(true);
         animator.SetTrigger("doHurt");
-        // Waits one length of the current animator state before checking whether this hit was
-        // lethal.
+        // Waits a frame for the hurt state to start, then its length, before checking whether this
+        // hit was lethal.
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
         bloodSplash.SetActive(false);
         // A stamina of zero or below eats a stored fruit to revive at full stamina and damages
@@ -669,6 +675,7 @@ public class Player: MonoBehaviour
                 // trigger death or revival again.
                 gameObject.layer = LayerMask.NameToLayer("Neutral");
                 animator.SetTrigger("doDeath");
+                yield return null;
                 yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
                 Controllers.gameController.PlayerDeath();
             }
@@ -789,14 +796,15 @@ public class Player: MonoBehaviour
     private GameObject ClosestEnemy()
     {
         GameObject closest = null;
-        // Looks for up to 8 enemy colliders within 1.75 units; slots left from earlier calls are
-        // not cleared.
-        if (Physics2D.OverlapCircleNonAlloc(transform.position, 1.75F, closeEnemies, LayerMask.GetMask("Enemy")) > 0)
+        // Looks for up to 8 enemy colliders within 1.75 units; only the slots this call filled
+        // are read, since those left from earlier calls are not cleared.
+        int count = Physics2D.OverlapCircleNonAlloc(transform.position, 1.75F, closeEnemies, LayerMask.GetMask("Enemy"));
+        if (count > 0)
         {
             // The start point sits 1.75 units away on x, so any hit within the radius can win;
             // ties go to the later slot.
             Vector2 distance = new Vector2(transform.position.x + 1.75f, transform.position.y + 1.75f);
-            for (int i = 0; i < closeEnemies.Length; i++)
+            for (int i = 0; i < count; i++)
             {
                 if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) <= Mathf.Abs(transform.position.x - distance.x))
                 {

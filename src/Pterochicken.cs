@@ -165,8 +165,9 @@ public class Pterochicken : MonoBehaviour
         for(int i = 0; i < hungry; i++)
         {
             animator.SetTrigger("doEat");
-            // Reads the length of whatever state layer 0 is in on the frame the trigger is set,
-            // which may still be the state before the eat clip.
+            // Reads the length of the eat clip a frame after the trigger is set, once layer 0 has
+            // entered it.
+            yield return null;
             yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
         }
     }

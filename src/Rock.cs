@@ -28,6 +28,7 @@ public class Rock : MonoBehaviour
     private Color originalColor = Color.white;
     private float stamina;
     private bool isFlashing;
+    private bool harvested;
 
     public bool credits;
 
@@ -81,11 +82,12 @@ public class Rock : MonoBehaviour
         
         // Deduct stamina and sees if it's harvested
         stamina -= staminaHit;
-        // Hits after harvesting keep lowering stamina and call Harvest again, spawning more loot
-        // each time.
+        // Only the hit that takes stamina to zero harvests; hits in the moment before the rock is
+        // cleared find it spent and give nothing more.
         if (stamina <= 0)
         {
-            Harvest();
+            if (!harvested) Harvest();
+            harvested = true;
             return 0;
         }
 
@@ -160,9 +162,9 @@ public class Rock : MonoBehaviour
         // Spawn the cloud
         var dust = Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
 
-        // Destroys after some time
-        yield return new WaitForSeconds(2f);
-        Destroy(dust);
+        // Destroys after some time, even once the rock is gone
+        Destroy(dust, 2f);
+        yield break;
     }
 
 

@@ -494,6 +494,7 @@ public class Sturdy : MonoBehaviour
             animator.SetBool("isKindle", false);
 
             animator.SetTrigger("doAttack");
+            yield return null;
             yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
         }
     }
@@ -552,6 +553,7 @@ public class Sturdy : MonoBehaviour
         stamina -= damage;
         damage = 0;
         animator.SetTrigger("doHurt");
+        yield return null;
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 
@@ -583,10 +585,10 @@ public class Sturdy : MonoBehaviour
     IEnumerator DustCloud()
     {
         // The cloud is spawned at the prefab's own stored position and rotation, then removed
-        // after 2 seconds.
+        // after 2 seconds, even if the caveman is gone sooner.
         GameObject dust = Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
-        yield return new WaitForSeconds(2f);
-        Destroy(dust);
+        Destroy(dust, 2f);
+        yield break;
     }
 
     IEnumerator FlashColor(Color target)
@@ -668,13 +670,14 @@ public class Sturdy : MonoBehaviour
     {
         GameObject closest = null;
         // Only enemies within 1.75 units are considered, and at most 8 colliders are written into
-        // the buffer.
-        if (Physics2D.OverlapCircleNonAlloc(transform.position, 1.75f, closeEnemies, LayerMask.GetMask("Enemy")) > 0)
+        // the buffer; only the slots this call filled are read.
+        int count = Physics2D.OverlapCircleNonAlloc(transform.position, 1.75f, closeEnemies, LayerMask.GetMask("Enemy"));
+        if (count > 0)
         {
             // The starting reference is 2 units away on x, just past the search radius, so any
             // enemy found qualifies as closest. On equal distances, the later entry wins.
             Vector2 confronto = new Vector2(transform.position.x + 2, transform.position.y + 2);
-            for (int i = 0; i < closeEnemies.Length; i++)
+            for (int i = 0; i < count; i++)
             {
                 if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) <= Mathf.Abs(transform.position.x - confronto.x))
                 {

@@ -180,13 +180,13 @@ public class TerrainController : Controller
             RestorePrefabs();
         }
         // The camera confiner is a rectangle spanning the generated terrain's lowest dirt and
-        // highest background vertex.
+        // highest background vertex, at yStart as the terrain's pieces are.
         cameraConfiner = GetComponent<PolygonCollider2D>();
         cameraConfiner.points = new Vector2[] {
-            new Vector2(xLeft, yTop),
-            new Vector2(xRight, yTop),
-            new Vector2(xRight, yBottom),
-            new Vector2(xLeft, yBottom)
+            new Vector2(xLeft, yTop + yStart),
+            new Vector2(xRight, yTop + yStart),
+            new Vector2(xRight, yBottom + yStart),
+            new Vector2(xLeft, yBottom + yStart)
         };
     }
 
@@ -332,7 +332,7 @@ public class TerrainController : Controller
         foreach(Transform poi in pois.transform) {
             POI thisPOI = poi.gameObject.GetComponent<POI>();
             if(!thisPOI.clean && (skip1 == null || thisPOI != skip1) && (skip2 == null || thisPOI != skip2)) { //Guarantee that this POI won't start with any resource
-                if(thisPOI.type == PoiType.Empty && thisPOI.index > 0 && thisPOI.index < poisCount - 1 && PoiAtIndex(thisPOI.index - 1).type != PoiType.Campfire && PoiAtIndex(thisPOI.index + 1).type != PoiType.Campfire) {
+                if(thisPOI.type == PoiType.Empty && thisPOI.element == null && thisPOI.index > 0 && thisPOI.index < poisCount - 1 && PoiAtIndex(thisPOI.index - 1).type != PoiType.Campfire && PoiAtIndex(thisPOI.index + 1).type != PoiType.Campfire) {
 
                     float chanceSum = chanceEmpty + chancePlant + chanceWood + chanceRock;
 
@@ -340,10 +340,9 @@ public class TerrainController : Controller
                     // plants or trees.
                     float rand = Random.Range(0, chanceSum);
 
-                    // Food and plants appear only outside campfire cover, and the empty share also
-                    // falls into this branch, so with defaults 0.6 of 1.8 of draws yield food or
-                    // plant when unsafe.
-                    if(rand <= chanceEmpty + chancePlant && thisPOI.safe == null) {
+                    // The empty share leaves the POI empty, and food and plants appear only
+                    // outside campfire cover.
+                    if(rand > chanceEmpty && rand <= chanceEmpty + chancePlant && thisPOI.safe == null) {
                         if(Random.value < chancePlantFood) {
                             thisPOI.element = Instantiate(foodPrefab, poi.position, Quaternion.identity, objects.transform);
                             thisPOI.type = PoiType.Food;
@@ -352,7 +351,7 @@ public class TerrainController : Controller
                             thisPOI.type = PoiType.Plant;
                             thisPOI.element.GetComponent<Plant>().location = thisPOI;
                         }
-                    } else if(rand <= chanceEmpty + chancePlant + chanceWood) {
+                    } else if(rand > chanceEmpty + chancePlant && rand <= chanceEmpty + chancePlant + chanceWood) {
                         thisPOI.element = Instantiate(woodPrefab, poi.position, Quaternion.identity, objects.transform);
                         thisPOI.element.GetComponent<Wood>().Size(1);
                         thisPOI.element.GetComponent<SpriteRenderer>().sortingOrder = ++treeCounter;
@@ -429,15 +428,18 @@ public class TerrainController : Controller
     }
 
     /// <summary>
-    /// Halves the distance until an existing, non-clean POI is found; the first loop has no floor,
-    /// so at distance 0 it retries the centre forever if that is clean.
+    /// Halves the distance until an existing, non-clean POI is found on each side; a side that
+    /// finds none before distance reaches 0 falls back to the centre POI.
     /// </summary>
     public void DeployResources(POI center, int distance = 5, bool randomSides = true) {
         POI poi1, poi2;
         do {
             poi1 = PoiAtIndex(center.index + distance);
             distance = distance / 2;
-        } while(poi1 == null || poi1.clean);
+        } while((poi1 == null || poi1.clean) && distance > 0);
+        if(poi1 == null) {
+            poi1 = center;
+        }
         if(poi1.element != null) {
             Destroy(poi1.element);
         }
@@ -656,8 +658,8 @@ public class TerrainController : Controller
                     POI.clean = true;
                     POI.element = Instantiate(restPrefab, poi.position, Quaternion.identity, objects.transform);
                     j++;
-                    ClearAtPOI(PoiAtIndex(POI.index + 1));
-                    ClearAtPOI(PoiAtIndex(POI.index - 1));
+                    CleanFromIndex(POI.index + 1);
+                    CleanFromIndex(POI.index - 1);
                 } else {
                     float rand = Random.Range(0,chanceCave + chanceLair + chanceRest);
                     if(rand < chanceCave) {
@@ -680,8 +682,8 @@ public class TerrainController : Controller
                     }
 
                     j++;
-                    ClearAtPOI(PoiAtIndex(POI.index + 1));
-                    ClearAtPOI(PoiAtIndex(POI.index - 1));
+                    CleanFromIndex(POI.index + 1);
+                    CleanFromIndex(POI.index - 1);
 
                 }
             }

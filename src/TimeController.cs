@@ -242,7 +242,7 @@ public class TimeController : Controller
             // Part of the night
             yield return new WaitForSeconds(this.loopTime / 2.0f);
 
-            // Night to day
+            // Night to day: the stars come out over the first quarter, and fade over the second
             this.starsSpriteRenderer.DOColor(colorShow, this.loopTime / 4f);
             this.lightSource.DOColor(this.colorMorning, this.loopTime / 4f).OnComplete(delegate
             {
@@ -262,7 +262,7 @@ public class TimeController : Controller
             this.lightSource.DOIntensity(this.lightIntensity, this.loopTime / 2.0f);
             DOTween.To(() => this.lightAmount, x => this.lightAmount = x, 1.0f, this.loopTime / 2.0f);
             this.cameraTarget.DOColor(this.colorDay, this.loopTime / 2.0f);
-            this.starsSpriteRenderer.DOColor(colorHide, this.loopTime / 4f);
+            this.starsSpriteRenderer.DOColor(colorHide, this.loopTime / 4f).SetDelay(this.loopTime / 4f);
 
             // Part of the morning
             yield return new WaitForSeconds(this.loopTime / 2.0f);

@@ -363,7 +363,8 @@ public class UIController : Controller
         RectTransform rectTransform = this.campfireIcons[i].GetComponent<RectTransform>();
         Vector3[] worldCorners = new Vector3[4];
         rectTransform.GetWorldCorners(worldCorners);
-        return Camera.main.ViewportToWorldPoint(new Vector2(0.95f, 0.05f));
+        // The overlay's corners are screen points; the icon's centre is taken into the world.
+        return Camera.main.ScreenToWorldPoint((worldCorners[0] + worldCorners[2]) / 2);
     }
 
     public void ShowTextTop(string message, string reminder = "")

@@ -58,6 +58,7 @@ public class Wood : MonoBehaviour
     private GameObject fruits;
     // Stamina in hit points
     float stamina = 0;
+    bool harvested;
 
     public GameObject collectablePrefab;
 
@@ -207,14 +208,16 @@ public class Wood : MonoBehaviour
         // Check for harvest
         if (stamina <= 0)
         {
-            // Hit reports 0 once the tree falls, so callers can read 0 as harvested.
-            Harvest();
+            // Hit reports 0 once the tree falls, so callers can read 0 as harvested; only the hit
+            // that felled it harvests.
+            if (!harvested) Harvest();
+            harvested = true;
             return 0;
         }
         else
         {
-            // Return stamina progress
-            return stamina / (value * staminaMultiplier);
+            // Return stamina progress, of the (value - 1) * staminaMultiplier that Size set
+            return stamina / ((value - 1) * staminaMultiplier);
         }
     }
 
@@ -284,14 +287,10 @@ public class Wood : MonoBehaviour
         // taller tree.
         GameObject leaves = Instantiate(leavesCloud, new Vector2(leavesCloud.transform.position.x, leavesCloud.transform.position.y + value - 1), leavesCloud.transform.rotation);
 
-        // Wait two seconds
-        yield return new WaitForSeconds(2);
-
-        // Destroy them
-        Destroy(dust);
-        // The clouds are removed after two seconds; stopping this object's coroutines earlier
-        // would leave them in the scene.
-        Destroy(leaves);
+        // Destroy them after two seconds, even once the tree is gone
+        Destroy(dust, 2);
+        Destroy(leaves, 2);
+        yield break;
     }
 
     // When the tree is harvested

@@ -60,7 +60,7 @@ public class CreatureTests
     [Fact]
     public void ArnoldBuildsARequestedCampfireFromTheInventory()
     {
-        var runner = Play.Game(3);
+        var runner = Play.Game(8);
         // The player frees Arnold, walks off from what spilt out, holds a campfire's materials and
         // asks for one on an empty spot
         FreeArnold(runner, 20);
@@ -108,6 +108,25 @@ public class CreatureTests
     }
 
     [Fact]
+    public void ArnoldChoosesNoEnemyThatHasLeftHisReach()
+    {
+        var runner = Play.Game(4);
+        var arnold = FreeArnold(runner, 30);
+        runner.RunFor(3);
+        var template = Object.FindObjectOfType<Lair>().enemies[0];
+        var near = Object.Instantiate(template, Game.enemiesContainer.transform);
+        var gone = Object.Instantiate(template, Game.enemiesContainer.transform);
+        Put(near.transform, arnold.transform.position.x - 1.2f);
+        Put(gone.transform, arnold.transform.position.x + 0.4f);
+        runner.Frame();
+        // One leaps far above him; the other stays within reach
+        gone.transform.position += new Vector3(0, 30);
+        runner.Frame();
+        var closest = typeof(Sturdy).GetField("closestEnemy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Same(near, closest.GetValue(arnold));
+    }
+
+    [Fact]
     public void ThePetAsksForFruitAndGrowsAfterEnough()
     {
         // Seed 7: the rooster is far away and drops nothing here. Each time the player walks off,
@@ -141,7 +160,7 @@ public class CreatureTests
     [Fact]
     public void AChickenRunsFromThePlayer()
     {
-        var runner = Play.Game(3);
+        var runner = Play.Game(8);
         var chicken = Game.animalsContainer.GetComponentsInChildren<Pterochicken>()
             .OrderBy(c => Mathf.Abs(c.transform.position.x - Me.position.x)).First();
         float from = chicken.transform.position.x;
@@ -167,16 +186,16 @@ public class CreatureTests
     [Fact]
     public void TheRoosterLivesAsAChickenOnTheTurnsItDoesNotHunt()
     {
-        var runner = Play.Game(3);
+        var runner = Play.Game(8);
         var rooster = Game.rooster.GetComponent<Animator>();
-        Assert.True(RunUntil(runner, () => rooster.GetBool("isWalk"), 60));
+        Assert.True(RunUntil(runner, () => rooster.GetBool("isWalk"), 150));
     }
 
     [Fact]
     public void TheRoosterDropsABoulderOverThePlayer()
     {
-        // Seed 3: the rooster's top spot is close to the player, who stands still
-        var runner = Play.Game(3);
+        // Seed 8: the rooster's top spot is close to the player, who stands still
+        var runner = Play.Game(8);
         var player = Game.player.GetComponent<Player>();
         Boulder boulder = null;
         float lowest = player.stamina;

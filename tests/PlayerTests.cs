@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The player's jobs in a new game (seed 8), each run through input and the game's own code.</summary>
+/// <summary>The player's jobs in a new game (seed 9), each run through input and the game's own code.</summary>
 [Collection("engine")]
 public class PlayerTests
 {
@@ -44,7 +44,7 @@ public class PlayerTests
     [Fact]
     public void RunningPlaysTheRunSoundAndRaisesDust()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         runner.Command("axis Horizontal 1");
         runner.Command("hold Fire3");
         runner.RunFor(1);
@@ -56,7 +56,7 @@ public class PlayerTests
     [Fact]
     public void SmashingARockGivesItsStones()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         var poi = Closest(PoiType.Rock);
         var rock = poi.element.GetComponent<Rock>();
         DropOnto(runner, poi);
@@ -66,9 +66,21 @@ public class PlayerTests
     }
 
     [Fact]
+    public void ARockHitAgainBeforeItIsClearedGivesNothingMore()
+    {
+        var runner = Play.Game(9);
+        var rock = Closest(PoiType.Rock).element.GetComponent<Rock>();
+        int stones = Controllers.settingsController.stats.stones;
+        while (rock.Hit() > 0) { }
+        rock.Hit();
+        runner.RunFor(1);
+        Assert.Equal(stones + 1, Controllers.settingsController.stats.stones);
+    }
+
+    [Fact]
     public void ChoppingATreeGivesItsWood()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         var poi = Closest(PoiType.Wood, p => p.element.GetComponent<Wood>().value > 1);
         var tree = poi.element.GetComponent<Wood>();
         DropOnto(runner, poi);
@@ -80,7 +92,7 @@ public class PlayerTests
     [Fact]
     public void EatingFoodGivesStamina()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         var poi = Closest(PoiType.Food);
         int value = poi.element.GetComponent<Food>().value;
         DropOnto(runner, poi);
@@ -91,16 +103,23 @@ public class PlayerTests
         Assert.Equal(50 + value * Me.staminaFoodMultiplier, Me.stamina, 0);
     }
 
-    [Fact]
-    public void ABoulderIsCarriedAndThrown()
+    /// <summary>Puts a boulder beside the player, who picks it up.</summary>
+    static GameObject Carry(Runner runner)
     {
-        var runner = Play.Game(8);
         var boulder = Boulder(new Vector3(0.8f, 0.3f));
         runner.RunFor(1);
         runner.Command("axis Vertical 1");
         runner.RunFor(0.5f);
         runner.Command("axis Vertical 0");
         Assert.Equal(Body.transform, boulder.transform.parent);
+        return boulder;
+    }
+
+    [Fact]
+    public void ABoulderIsCarriedAndThrown()
+    {
+        var runner = Play.Game(9);
+        var boulder = Carry(runner);
 
         float from = Body.transform.position.x;
         runner.Command("axis Horizontal 1");
@@ -114,9 +133,34 @@ public class PlayerTests
     }
 
     [Fact]
+    public void CarryingABoulderUntilStaminaRunsOutEatsAFruit()
+    {
+        var runner = Play.Game(9);
+        Carry(runner);
+        Inventory.AddFruit();
+        Me.stamina = 0.2f;
+        runner.RunFor(2);
+        Assert.Equal(0, Inventory.Fruits());
+        Assert.True(Me.stamina > Me.staminaMax - 5, "stamina " + Me.stamina);
+    }
+
+    [Fact]
+    public void APlantHitByTwoBouldersAtOnceIsKilledOnce()
+    {
+        var runner = Play.Game(9);
+        var plant = Closest(PoiType.Plant).element;
+        var boulder = Closest(PoiType.Rock).element.GetComponent<Rock>().boulderPrefab;
+        int killed = Controllers.settingsController.stats.plantsKilled;
+        foreach (var dx in new[] { -0.46f, 0.46f })
+            Object.Instantiate(boulder, plant.transform.position + new Vector3(dx, 1.5f), Quaternion.identity);
+        runner.RunFor(2);
+        Assert.Equal(killed + 1, Controllers.settingsController.stats.plantsKilled);
+    }
+
+    [Fact]
     public void KindlingOnAnEmptySpotAsksForACampfire()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         var terrain = Controllers.terrainController;
         var spot = Closest(PoiType.Empty, p => terrain.PoiAtIndex(p.index - 1)?.type == PoiType.Empty && terrain.PoiAtIndex(p.index + 1)?.type == PoiType.Empty);
         for (int i = 0; i < Inventory.campfireRocks; i++) Inventory.AddRock();
@@ -130,7 +174,7 @@ public class PlayerTests
     [Fact]
     public void AFruitRevivesThePlayerWhenStaminaRunsOut()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         Inventory.AddFruit();
         Me.stamina = 1;
         Boulder(new Vector3(0, 3));
@@ -143,7 +187,7 @@ public class PlayerTests
     [Fact]
     public void AHitToExactlyZeroStaminaEatsAFruit()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         Inventory.AddFruit();
         Me.stamina = 5;
         Me.DinosaurDamage(5);
@@ -155,7 +199,7 @@ public class PlayerTests
     [Fact]
     public void APlayerWhoDiesWalkingTakesNoMoreSteps()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         var walk = Controllers.audioController.sounds.Single(s => s.name == "Walk").source;
         runner.Command("axis Horizontal 1");
         runner.RunFor(1);
@@ -168,7 +212,7 @@ public class PlayerTests
     [Fact]
     public void TheRestHealsThroughTheDetector()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         DropOnto(runner, Closest(PoiType.Rest));
         Me.stamina = 50;
         runner.RunFor(2);
@@ -178,7 +222,7 @@ public class PlayerTests
     [Fact]
     public void ACavemanWhoAsksForRocksGetsThem()
     {
-        var runner = Play.Game(8);
+        var runner = Play.Game(9);
         var caveman = Controllers.gameController.cavemenContainer.GetComponentsInChildren<Caveman>().First(c => c.NeedRock());
         for (int i = 0; i <= Inventory.packageRocks; i++) Inventory.AddRock();
         Body.transform.position = caveman.transform.position + new Vector3(0.5f, 0.5f);

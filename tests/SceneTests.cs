@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -93,11 +94,61 @@ public class SceneTests
         Assert.Contains("Rock", first);
         Assert.Contains("Wood", first);
         Assert.Contains("Food", first);
+        // Caves and rests stand in an isle of cleaned, empty neighbours
+        foreach (var station in terrain.stations.Where(s => s.type != PoiType.Lair))
+            foreach (var poi in new[] { terrain.PoiAtIndex(station.index - 1), terrain.PoiAtIndex(station.index + 1) }.Where(p => p != null))
+                Assert.True(poi.clean && poi.type == PoiType.Empty, poi.name + " by " + station.type + " is " + poi.type);
 
         Play.Game(7);
         Assert.Equal(first, Play.PoiTypes());
         Play.Game(8);
         Assert.NotEqual(first, Play.PoiTypes());
+    }
+
+    [Fact]
+    public void ResourcesDeployAroundACleanSpotAtTheWorldsEnd()
+    {
+        Play.Game(1);
+        var terrain = Controllers.terrainController;
+        var last = terrain.PoiAtIndex(terrain.poisCount - 1);
+        terrain.CleanFromIndex(last.index - 2, 3);
+        Assert.True(Task.Run(() => terrain.DeployResources(last)).Wait(10000), "DeployResources never returned");
+    }
+
+    [Fact]
+    public void TheParallaxTilesStandLevelWithTheirOriginal()
+    {
+        // The hills stand 2 units higher in the scene
+        var runner = Play.Menu(1);
+        SceneManager.Register(2, "Game", () => { Scenes.BuildGame(); Object.FindObjectsOfType<EndlessParallaxLayer>().Single(l => l.name == "Hills").transform.position += new Vector3(0, 2); });
+        runner.Command("click Play");
+        runner.RunFor(8);
+        foreach (var layer in Object.FindObjectsOfType<EndlessParallaxLayer>())
+        {
+            var ys = Enumerable.Range(0, layer.transform.childCount).Select(i => layer.transform.GetChild(i).position.y).ToList();
+            Assert.Equal(3, ys.Count);
+            Assert.All(ys, y => Assert.Equal(ys[0], y, 3));
+        }
+    }
+
+    [Fact]
+    public void TheStarsShowAfterMidnight()
+    {
+        var runner = Play.Game(1);
+        var time = Controllers.timeController;
+        var stars = time.starsObject.GetComponent<SpriteRenderer>();
+        // The day began as the game loaded, about 8 s ago; its midnight is half a loop in
+        runner.RunFor(time.loopTime * 0.75f - 8);
+        Assert.True(stars.color.a > 0.9f, "stars at alpha " + stars.color.a);
+    }
+
+    [Fact]
+    public void AMenuWithNoHintsStillRuns()
+    {
+        var runner = new Runner(1, Play.Prefs());
+        SceneManager.Register(1, "Menu", () => { Scenes.BuildMenu(); Object.FindObjectOfType<MenuController>().uiHints.Clear(); });
+        Assert.True(Task.Run(() => runner.RunUntil(10)).Wait(30000), "the menu froze");
+        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
     }
 
     [Fact]

@@ -60,7 +60,7 @@ namespace DG.Tweening
     public class Tween
     {
         internal object target;
-        internal float duration, elapsed;
+        internal float duration, elapsed, delay;
         internal int loops = 1, loopsDone;
         internal LoopType loopType;
         internal bool started, killed;
@@ -77,6 +77,7 @@ namespace DG.Tweening
         internal void Step(float dt)
         {
             if (target is UnityEngine.Object o && o == null) { killed = true; return; }
+            if (!started && (delay -= dt) > 0) return;
             if (!started) { started = true; begin(); }
             elapsed += dt;
             while (!killed)
@@ -100,6 +101,7 @@ namespace DG.Tweening
     {
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T SetRelative<T>(this T t, bool relative = true) where T : Tween { if (relative) t.makeRelative?.Invoke(); return t; }
+        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
     }
 
