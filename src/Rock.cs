@@ -82,8 +82,8 @@ public class Rock : MonoBehaviour
         
         // Deduct stamina and sees if it's harvested
         stamina -= staminaHit;
-        // Only the hit that takes stamina to zero harvests; hits in the moment before the rock is
-        // cleared find it spent and give nothing more.
+        // Only the first hit that takes stamina to zero harvests; hits in the moment before the
+        // rock is cleared find it spent and give nothing more.
         if (stamina <= 0)
         {
             if (!harvested) Harvest();

@@ -106,13 +106,14 @@ public class SceneTests
     }
 
     [Fact]
-    public void ResourcesDeployAroundACleanSpotAtTheWorldsEnd()
+    public async Task ResourcesDeployAroundACleanSpotAtTheWorldsEnd()
     {
         Play.Game(1);
         var terrain = Controllers.terrainController;
         var last = terrain.PoiAtIndex(terrain.poisCount - 1);
         terrain.CleanFromIndex(last.index - 2, 3);
-        Assert.True(Task.Run(() => terrain.DeployResources(last)).Wait(10000), "DeployResources never returned");
+        var deploy = Task.Run(() => terrain.DeployResources(last));
+        Assert.Same(deploy, await Task.WhenAny(deploy, Task.Delay(10000)));
     }
 
     [Fact]
@@ -143,11 +144,12 @@ public class SceneTests
     }
 
     [Fact]
-    public void AMenuWithNoHintsStillRuns()
+    public async Task AMenuWithNoHintsStillRuns()
     {
         var runner = new Runner(1, Play.Prefs());
         SceneManager.Register(1, "Menu", () => { Scenes.BuildMenu(); Object.FindObjectOfType<MenuController>().uiHints.Clear(); });
-        Assert.True(Task.Run(() => runner.RunUntil(10)).Wait(30000), "the menu froze");
+        var run = Task.Run(() => runner.RunUntil(10));
+        Assert.Same(run, await Task.WhenAny(run, Task.Delay(30000)));
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
     }
 
