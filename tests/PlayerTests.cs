@@ -38,8 +38,9 @@ public class PlayerTests
         }
     }
 
-    static GameObject Boulder(Vector3 offset) =>
-        Object.Instantiate(Closest(PoiType.Rock).element.GetComponent<Rock>().boulderPrefab, Body.transform.position + offset, Quaternion.identity);
+    /// <summary>A boulder at an offset from the player, or from another thing.</summary>
+    static GameObject Boulder(Vector3 offset, GameObject from = null) =>
+        Object.Instantiate(Closest(PoiType.Rock).element.GetComponent<Rock>().boulderPrefab, (from ?? Body).transform.position + offset, Quaternion.identity);
 
     [Fact]
     public void RunningPlaysTheRunSoundAndRaisesDust()
@@ -149,10 +150,8 @@ public class PlayerTests
     {
         var runner = Play.Game(9);
         var plant = Closest(PoiType.Plant).element;
-        var boulder = Closest(PoiType.Rock).element.GetComponent<Rock>().boulderPrefab;
         int killed = Controllers.settingsController.stats.plantsKilled;
-        foreach (var dx in new[] { -0.46f, 0.46f })
-            Object.Instantiate(boulder, plant.transform.position + new Vector3(dx, 1.5f), Quaternion.identity);
+        foreach (var dx in new[] { -0.46f, 0.46f }) Boulder(new Vector3(dx, 1.5f), plant);
         runner.RunFor(2);
         Assert.Equal(killed + 1, Controllers.settingsController.stats.plantsKilled);
     }

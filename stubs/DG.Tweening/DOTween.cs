@@ -77,8 +77,7 @@ namespace DG.Tweening
         internal void Step(float dt)
         {
             if (target is UnityEngine.Object o && o == null) { killed = true; return; }
-            if (!started && (delay -= dt) > 0) return;
-            if (!started) { started = true; begin(); }
+            if (!started) { if ((delay -= dt) > 0) return; started = true; begin(); }
             elapsed += dt;
             while (!killed)
             {
