@@ -639,9 +639,9 @@ public class Caveman : MonoBehaviour
         // Stops fleeing early once the enemy ends up on the side it is now facing.
         if (closestEnemy != null)
         {
-          var enemyPosY = closestEnemy.transform.position.x;
-          if ((spriteRenderer.flipX && enemyPosY < transform.position.x) ||
-              (!spriteRenderer.flipX && enemyPosY > transform.position.x))
+          var currentEnemyX = closestEnemy.transform.position.x;
+          if ((spriteRenderer.flipX && currentEnemyX < transform.position.x) ||
+              (!spriteRenderer.flipX && currentEnemyX > transform.position.x))
             stop = true;
         }
       }
@@ -837,12 +837,12 @@ public class Caveman : MonoBehaviour
     {
       // The starting reference is triggerDistance to the right, so any overlap within the
       // horizontal radius qualifies. The <= comparison lets later ties win.
-      var closeDistance = new Vector2(transform.position.x + triggerDistance, transform.position.y + triggerDistance);
+      var closestPosition = new Vector2(transform.position.x + triggerDistance, transform.position.y + triggerDistance);
       for (int i = 0; i < count; i++)
       {
-        if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) <= Mathf.Abs(transform.position.x - closeDistance.x))
+        if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) <= Mathf.Abs(transform.position.x - closestPosition.x))
         {
-          closeDistance = closeEnemies[i].transform.position;
+          closestPosition = closeEnemies[i].transform.position;
           enemy = closeEnemies[i].gameObject;
         }
       }

@@ -803,12 +803,12 @@ public class Player: MonoBehaviour
         {
             // The start point sits 1.75 units away on x, so any hit within the radius can win;
             // ties go to the later slot.
-            Vector2 distance = new Vector2(transform.position.x + 1.75f, transform.position.y + 1.75f);
+            Vector2 closestPosition = new Vector2(transform.position.x + 1.75f, transform.position.y + 1.75f);
             for (int i = 0; i < count; i++)
             {
-                if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) <= Mathf.Abs(transform.position.x - distance.x))
+                if (closeEnemies[i] != null && Mathf.Abs(transform.position.x - closeEnemies[i].transform.position.x) <= Mathf.Abs(transform.position.x - closestPosition.x))
                 {
-                    distance = closeEnemies[i].transform.position;
+                    closestPosition = closeEnemies[i].transform.position;
                     closest = closeEnemies[i].gameObject;
                 }
             }

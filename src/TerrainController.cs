@@ -92,7 +92,7 @@ public class TerrainController : Controller
             }
         }
         // Each slice is 10 units wide, so the world is centred on x = 0; with 50 slices it runs
-        // from -250 to 250. Integer division truncates for odd slice counts.
+        // from -250 to 250.
         xLeft = -slices * 10 / 2;
         xRight = slices * 10 / 2;
         terrain = new GameObject("Generated Terrain") { layer = layer };
@@ -123,8 +123,8 @@ public class TerrainController : Controller
 
         Generate();
 
-        float perlinMinN = 65536;
-        float perlinMaxN = -65536;
+        float lowestY = 65536;
+        float highestY = -65536;
         float perlinMinT = 2f;
         float perlinMaxT = -2f;
         foreach(Transform poi in pois.transform) {
@@ -144,13 +144,13 @@ public class TerrainController : Controller
             }
 
             //Calculate top and bottom POIs
-            if(poi.position.y > perlinMaxN && poi.transform.position.x < stations[0].transform.position.x) {
+            if(poi.position.y > highestY && poi.transform.position.x < stations[0].transform.position.x) {
                 topPoi = thisPOI;
-                perlinMaxN = poi.position.y;
+                highestY = poi.position.y;
             }
-            if(poi.position.y < perlinMinN && poi.transform.position.x < stations[0].transform.position.x) {
+            if(poi.position.y < lowestY && poi.transform.position.x < stations[0].transform.position.x) {
                 btmPoi = thisPOI;
-                perlinMinN = poi.position.y;
+                lowestY = poi.position.y;
             }
         }
         // Rescales perlin to the 0..1 range so it can be compared against the cumulative chance
