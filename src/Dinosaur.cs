@@ -127,8 +127,8 @@ public class Dinosaur : MonoBehaviour {
 		animator.SetBool("isWalk", false);
 		animator.SetBool("isRun", false);
 		// Tilted more than 60 degrees either way, so it levels out before pausing.
-		if (this.transform.localEulerAngles.z < 300f && this.transform.localEulerAngles.z > 60f) {
-			this.transform.DORotate(Vector3.zero, 0.25f, RotateMode.Fast);
+		if (transform.localEulerAngles.z < 300f && transform.localEulerAngles.z > 60f) {
+			transform.DORotate(Vector3.zero, 0.25f, RotateMode.Fast);
 			yield return new WaitForSeconds(0.25f);
 		} 
 		yield return new WaitForSeconds(Random.Range(pauseMin, pauseMax));
@@ -212,8 +212,8 @@ public class Dinosaur : MonoBehaviour {
 	
 	private IEnumerator DustCloud () {
 		// Spawned at the template's current pose and removed after 2 s.
-		GameObject dust = Object.Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
-		Object.Destroy(dust, 2f);
+		GameObject dust = Instantiate(dustCloud, dustCloud.transform.position, dustCloud.transform.rotation);
+		Destroy(dust, 2f);
 		yield break;
 	}
 
@@ -386,11 +386,11 @@ public class Dinosaur : MonoBehaviour {
 		}
 		// Within moveMax of a terrain edge, clamp and reverse. With xLeft 0 and moveMax 20, a
 		// left-bound target stays at x 20 or more.
-		if (targetLeft && position.x < terrainController.xLeft + (moveMax)) {
-			position.x = terrainController.xLeft + (moveMax);
+		if (targetLeft && position.x < terrainController.xLeft + moveMax) {
+			position.x = terrainController.xLeft + moveMax;
 			targetLeft = false;
-		} else if (!targetLeft && position.x > terrainController.xRight - (moveMax)) {
-			position.x = terrainController.xRight - (moveMax);
+		} else if (!targetLeft && position.x > terrainController.xRight - moveMax) {
+			position.x = terrainController.xRight - moveMax;
 			targetLeft = true;
 		}
 		return position.x;
@@ -399,7 +399,7 @@ public class Dinosaur : MonoBehaviour {
 	private GameObject ClosestEnemy () {
 		GameObject closest = null;
 		// Only the first 8 overlaps fit in the buffer. Further hits are ignored.
-		int count = Physics2D.OverlapCircleNonAlloc(transform.position, triggerDistance, closeEnemies, LayerMask.GetMask(new string[] { "Player", "NPC", "Pet" }));
+		int count = Physics2D.OverlapCircleNonAlloc(transform.position, triggerDistance, closeEnemies, LayerMask.GetMask("Player", "NPC", "Pet"));
 		if (count > 0) {
 			// Seeded at triggerDistance in x, so a hit whose position lies farther out in x is
 			// skipped.

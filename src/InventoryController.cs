@@ -60,14 +60,14 @@ public class InventoryController : Controller {
     }
 
     public bool GetRock() {
-        int num = Rocks();
+        int rockCount = Rocks();
 
-        if(num > 0) {
+        if(rockCount > 0) {
             Destroy(rocksContainer.transform.GetChild(0).gameObject);
             // Compares with the count read before the destroy because Destroy is deferred to the
             // end of the frame, so childCount still includes the removed rock; with 8 rocks and
             // campfireRocks 8 the result is false.
-            enoughRocksCampfire = num > campfireRocks;
+            enoughRocksCampfire = rockCount > campfireRocks;
             return true;
         } else {
             return false;
@@ -90,9 +90,9 @@ public class InventoryController : Controller {
     }
 
     public bool GetWood(Vector2 iconPosition) {
-        int num = Woods();
+        int woodCount = Woods();
 
-        if(num > 0) {
+        if(woodCount > 0) {
             // The log leaves the basket, flies to the campfire's icon and is destroyed there, as
             // CampfireBuild does.
             Transform wood = woodsContainer.transform.GetChild(0);
@@ -100,7 +100,7 @@ public class InventoryController : Controller {
             wood.DOMove(iconPosition, 0.6f).OnComplete(delegate {
                 Destroy(wood.gameObject);
             });
-            enoughWoodsCampfire = num > campfireWoods;
+            enoughWoodsCampfire = woodCount > campfireWoods;
             return true;
         } else {
             return false;
@@ -203,8 +203,7 @@ public class InventoryController : Controller {
     }
     public bool GiveFruit(Vector3 position) {
         if(fruitsContainer.transform.childCount > 0) {
-            Transform fruit;
-            fruit = fruitsContainer.transform.GetChild(0);
+            Transform fruit = fruitsContainer.transform.GetChild(0);
             fruit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             // Fruit uses a CircleCollider2D where rocks and wood use a capsule; a fruit prefab
             // without one would throw here.

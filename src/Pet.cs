@@ -312,7 +312,7 @@ public class Pet : MonoBehaviour
 
     public IEnumerator Death()
     {
-        // A layer switch takes the pet out of Enemy and Pet queries while the death animation
+        // A layer switch takes the pet out of Pet queries while the death animation
         // plays.
         gameObject.layer = LayerMask.NameToLayer("Neutral");
         animator.SetTrigger("doDeath");
@@ -397,7 +397,7 @@ public class Pet : MonoBehaviour
     private GameObject ClosestEnemy()
     {
         GameObject closest = null;
-        enemies = Physics2D.OverlapCircleNonAlloc(transform.position, triggerDistance, 	closeEnemies, LayerMask.GetMask("Enemy"));
+        enemies = Physics2D.OverlapCircleNonAlloc(transform.position, triggerDistance, closeEnemies, LayerMask.GetMask("Enemy"));
         if (enemies > 0) {
             // The starting point sits triggerDistance away on x, so any enemy the overlap finds
             // will replace it.

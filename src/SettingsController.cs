@@ -81,10 +81,10 @@ public class SettingsController : Controller
         }
         else
         {
-            var tmp = PlayerPrefs.GetString("achievements", "");
-            if (tmp.Length > 0)
+            var jsonAchievements = PlayerPrefs.GetString("achievements", "");
+            if (jsonAchievements.Length > 0)
             {
-                achievements = JsonUtility.FromJson<SaveAchievements>(tmp);
+                achievements = JsonUtility.FromJson<SaveAchievements>(jsonAchievements);
             }
             else
             {
@@ -165,10 +165,10 @@ public class SettingsController : Controller
         {
             // Stats are only restored alongside a saved game. With no game status, the fresh
             // SaveStats from Init stays.
-            var tstats = PlayerPrefs.GetString("stats", "");
-            if (tstats.Length > 0)
+            var jsonStats = PlayerPrefs.GetString("stats", "");
+            if (jsonStats.Length > 0)
             {
-                stats = JsonUtility.FromJson<SaveStats>(tstats);
+                stats = JsonUtility.FromJson<SaveStats>(jsonStats);
             }
             gameStatus = JsonUtility.FromJson<SaveGame>(jsonStatus);
             return gameStatus;
@@ -228,18 +228,18 @@ public class SettingsController : Controller
         foreach (Transform child in terrainController.pois.transform)
         {
             var poi = child.gameObject.GetComponent<POI>();
-            var t = new SavePOI
+            var savePoi = new SavePOI
             {
                 index = poi.index,
                 clean = poi.clean,
                 type = (int)poi.type
             };
-            currentStatus.pois.Add(t);
+            currentStatus.pois.Add(savePoi);
         }
         foreach (Transform child in gameController.cavemenContainer.transform)
         {
             var caveman = child.gameObject.GetComponent<Caveman>();
-            var t = new SaveCaveman
+            var saveCaveman = new SaveCaveman
             {
                 stamina = caveman.stamina,
                 friendship = caveman.friendship,
@@ -249,32 +249,32 @@ public class SettingsController : Controller
                 positionX = child.position.x,
                 positionY = child.position.y
             };
-            currentStatus.cavemen.Add(t);
+            currentStatus.cavemen.Add(saveCaveman);
         }
         foreach (Transform child in gameController.enemiesContainer.transform)
         {
             var enemy = child.gameObject.GetComponent<Dinosaur>();
-            var t = new SaveEnemy
+            var saveEnemy = new SaveEnemy
             {
                 type = enemy.type,
                 stamina = enemy.stamina,
                 positionX = child.position.x,
                 positionY = child.position.y
             };
-            currentStatus.enemies.Add(t);
+            currentStatus.enemies.Add(saveEnemy);
         }
         foreach (Transform child in gameController.bossesContainer.transform)
         {
             var boss = child.gameObject.GetComponent<Dinosaur>();
-            var t = new SaveBoss
+            var saveBoss = new SaveBoss
             {
-                final = boss.type == -1 ? true : false,
+                final = boss.type == (int)Dinosaur.DinoType.BossEnd,
                 lair = boss.targetStation.GetComponent<POI>().index,
                 stamina = boss.stamina,
                 positionX = child.position.x,
                 positionY = child.position.y
             };
-            currentStatus.bosses.Add(t);
+            currentStatus.bosses.Add(saveBoss);
         }
         gameStatus = currentStatus;
     }

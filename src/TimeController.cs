@@ -132,14 +132,14 @@ public class TimeController : Controller
 
         while(true)
         {
-            if(UnityEngine.Random.value < this.rainChance)
+            if(Random.value < this.rainChance)
             {
                 // Start raining
-                float targetRainIntensity = Mathf.Clamp(UnityEngine.Random.value, 0.1f, 1.0f);
+                float targetRainIntensity = Mathf.Clamp(Random.value, 0.1f, 1.0f);
 
                 // A second roll against rainChance doubles a light rain. For example 0.3 becomes
                 // 0.6, and the largest result is just under 1.0.
-                if(targetRainIntensity < 0.5f && UnityEngine.Random.value < this.rainChance)
+                if(targetRainIntensity < 0.5f && Random.value < this.rainChance)
                 {
                     targetRainIntensity = targetRainIntensity * 2.0f;
                 }
@@ -149,7 +149,7 @@ public class TimeController : Controller
                 this.cloudsSpriteRenderer0.DOColor(this.cloudsColor, 1.0f).OnComplete(delegate 
                 {
                     this.raining = true;
-                    float rainTransitionTime = UnityEngine.Random.Range(
+                    float rainTransitionTime = Random.Range(
                         targetRainIntensity < 0.5f ? 7.5f : 5f,
                         targetRainIntensity < 0.5f ? 15f : 10f
                     );
@@ -187,7 +187,7 @@ public class TimeController : Controller
                 if(this.rainMaker.RainIntensity > 0)
                 {
                     // Stop raining
-                    DOTween.To(() => this.rainMaker.RainIntensity, x => this.rainMaker.RainIntensity = x, 0.0f, UnityEngine.Random.Range(5f, 10f)).OnComplete(delegate 
+                    DOTween.To(() => this.rainMaker.RainIntensity, x => this.rainMaker.RainIntensity = x, 0.0f, Random.Range(5f, 10f)).OnComplete(delegate 
                     {
                         this.raining = false;
                         this.cloudsSpriteRenderer0.DOColor(this.cloudsTransparentColor, 1.0f);
@@ -199,14 +199,14 @@ public class TimeController : Controller
                     this.landMaterial.bounciness = this.landBounciness;
                     this.landMaterial.friction = this.landFriction;
 
-                    yield return new WaitForSeconds(UnityEngine.Random.Range(this.loopTime / 2f, this.loopTime));
+                    yield return new WaitForSeconds(Random.Range(this.loopTime / 2f, this.loopTime));
                 }
                 else
                 {
                     this.landMaterial.bounciness = this.landBounciness;
                     this.landMaterial.friction = this.landFriction;
 
-                    yield return new WaitForSeconds(UnityEngine.Random.Range(this.loopTime / 2f, this.loopTime));
+                    yield return new WaitForSeconds(Random.Range(this.loopTime / 2f, this.loopTime));
                 }
             }
         }

@@ -16,15 +16,15 @@ public class Wood : MonoBehaviour
     public GameObject dustCloud;
     public GameObject leavesCloud;
 
-    /// <summary>
-    /// Raising fruitGeneration lengthens the time between fruits, since Grow adds at most 1 per
-    /// call and Hit adds at most 0.25.
-    /// </summary>
     public float timeHarvestStart = 1f;
     public float timeHarvestMultiplier = 1.5f;
 
     
     [Range(0.1f, 10f)]
+    /// <summary>
+    /// Raising fruitGeneration lengthens the time between fruits, since Grow adds at most 1 per
+    /// call and Hit adds at most 0.25.
+    /// </summary>
     public float fruitGeneration = 5f;
     public float woodGeneration = 1f;
 
@@ -80,9 +80,9 @@ public class Wood : MonoBehaviour
             // Create the holder
             fruits = new GameObject("Fruits");
             // Parent it
-            fruits.transform.parent = this.transform;
+            fruits.transform.parent = transform;
             // Make it a little taller
-            this.transform.position = new Vector2(this.transform.position.x, this.transform.position.y + 0.15f);
+            transform.position = new Vector2(transform.position.x, transform.position.y + 0.15f);
         }
     }
 
