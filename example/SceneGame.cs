@@ -63,7 +63,7 @@ public static partial class Scenes
         uic.achievement = popup; uic.achievementsPrefab = achievements;
         uic.achievementImage = Img("AchievementImage", popup.transform, -220, 0, 100, 100);
         uic.achievementText = Text("AchievementText", popup.transform, 80);
-        uic.@record = Img("Record", ui, 0, 450);
+        uic.record = Img("Record", ui, 0, 450);
         uic.actionTop = Img("ActionTop", ui, 0, 220, 80, 80, false);
         uic.actionBottom = Img("ActionBottom", ui, 0, -220, 80, 80, false);
         uic.pointerLeft = Img("PointerLeft", ui, -900, 0, 60, 60, false);

@@ -192,10 +192,10 @@ public class GameController : Controller
     /// </summary>
     public void ActivateWnS(float x = -65536f)
     {
-        float xx = x == -65536f ? player.transform.position.x : x;
+        float targetX = x == -65536f ? player.transform.position.x : x;
 
         // If no cave is found, nothing is enabled and arnoldCave keeps its previous value.
-        POI poi = terrainController.PoiUnsafeCloseToX(xx, PoiType.Cave);
+        POI poi = terrainController.PoiUnsafeCloseToX(targetX, PoiType.Cave);
         if(poi != null)
         {
             arnoldCave = poi.element.GetComponent<Cave>();
@@ -388,9 +388,9 @@ public class GameController : Controller
         SaveGame status = settingsController.LoadStatus();
 
         // Player position and amount of stamina
-        Player s = player.GetComponent<Player>();
-        s.canMove = true;
-        s.stamina = status.playerStamina;
+        Player playerScript = player.GetComponent<Player>();
+        playerScript.canMove = true;
+        playerScript.stamina = status.playerStamina;
         player.transform.position = new Vector2(status.playerPositionX, status.playerPositionY);
 
         // Find the Cave station closer to the player and get the component to ser up everything
@@ -473,29 +473,28 @@ public class GameController : Controller
         player.transform.position = new Vector2(station.transform.position.x, station.transform.position.y + 0.6f);
         
         // Activate Arnold type of Caveman, with his coordinates close to the player
-        float x = station.transform.position.x + initCavemanOffset;
-        ActivateWnS(x);
+        ActivateWnS(station.transform.position.x + initCavemanOffset);
 
         // Create in Cave N Cavemen
         for (int i = 0; i < startCavemen; i++)
         {
             // Caves are picked at random with repeats allowed, so one cave may spawn several
             // cavemen.
-            int index1 = Random.Range(0, caves.Count);
-            initCavemen.Add(caves[index1].element.GetComponent<Cave>().DeployCaveman());
+            int caveIndex = Random.Range(0, caves.Count);
+            initCavemen.Add(caves[caveIndex].element.GetComponent<Cave>().DeployCaveman());
         }
 
         // Create in Lair N Enemies
         for (int i = 0; i < startEnemies; i++)
         {
-            int index1 = Random.Range(0, lairs.Count);
-            POI poi = lairs[index1];
+            int lairIndex = Random.Range(0, lairs.Count);
+            POI poi = lairs[lairIndex];
             // Lairs are redrawn until one lies outside ±initEnemyOffset of the player. If every
             // lair lies inside that range, this loop never ends.
             while (poi.transform.position.x > player.transform.position.x - initEnemyOffset && poi.transform.position.x < player.transform.position.x + initEnemyOffset)
             {
-                index1 = Random.Range(0, lairs.Count);
-                poi = lairs[index1];
+                lairIndex = Random.Range(0, lairs.Count);
+                poi = lairs[lairIndex];
             }
             poi.element.GetComponent<Lair>().DeployEnemy(Random.Range(0f, 0.33f), -1, false);
         }
@@ -658,17 +657,17 @@ public class GameController : Controller
     IEnumerator WaitForCampfire(POI station)
     {
         // Show a translucent campfire preview that shakes until a camp makes the spot safe & call TaskCompleted
-        POI cavecPFireLocation = terrainController.PoiAtIndex(station.index + 2);
+        POI campfireLocation = terrainController.PoiAtIndex(station.index + 2);
         GameObject fakeCampfire = new GameObject("Campfire");
-        SpriteRenderer fakeCampfifeRenderer = fakeCampfire.AddComponent<SpriteRenderer>();
-        fakeCampfire.transform.position = new Vector2(cavecPFireLocation.transform.position.x, cavecPFireLocation.transform.position.y + 0.5f);
+        SpriteRenderer fakeCampfireRenderer = fakeCampfire.AddComponent<SpriteRenderer>();
+        fakeCampfire.transform.position = new Vector2(campfireLocation.transform.position.x, campfireLocation.transform.position.y + 0.5f);
 
-        fakeCampfifeRenderer.sprite = campfireImage;
-        fakeCampfifeRenderer.sortingLayerName = "Player";
-        fakeCampfifeRenderer.color = new Color(fakeCampfifeRenderer.color.r, fakeCampfifeRenderer.color.g, fakeCampfifeRenderer.color.b, 0.33f);
+        fakeCampfireRenderer.sprite = campfireImage;
+        fakeCampfireRenderer.sortingLayerName = "Player";
+        fakeCampfireRenderer.color = new Color(fakeCampfireRenderer.color.r, fakeCampfireRenderer.color.g, fakeCampfireRenderer.color.b, 0.33f);
 
         // A campfire sets the POI's safe reference. Until then the preview shakes once per second.
-        while (cavecPFireLocation.safe == null)
+        while (campfireLocation.safe == null)
         {
             fakeCampfire.transform.DOShakeScale(0.25f, 1f, 10, 90, true);
             yield return new WaitForSeconds(1f);

@@ -242,8 +242,8 @@ public class MenuController : Controller
             oldFullscreen = fullscreenToggle.isOn;
         }
 
-        // Each panel leaves toward the side opposite the one it came from: Controls goes up to
-        // 1000, Options right to 2000, Achievements left to -2000.
+        // Each panel goes back to the side it came from: Controls up to 1000, Options right to
+        // 2000, Achievements left to -2000.
         if (submenu == Submenu.Controls)
         {
             mainMenu.transform.DOLocalMoveY(0, 0.5f);

@@ -573,7 +573,7 @@ public class Sturdy : MonoBehaviour
                 Controllers.uiController.ShowTextTopTime("THE 1st ALPHA CAVEMAN IS DEAD,\nTUTORIAL CAN'T CONTINUE", 5, "");
             }
             // The tutorial flag is cleared whether or not it was set, and weather is started.
-            gameController.tutorial = false; gameController.ActivateWnS(-65536); Controllers.timeController.StartWeather();
+            gameController.tutorial = false; gameController.ActivateWnS(); Controllers.timeController.StartWeather();
             
             //stats
             Controllers.settingsController.stats.arnoldsKilled++;

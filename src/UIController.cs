@@ -21,7 +21,7 @@ public class UIController : Controller
     public TextMeshProUGUI achievementText;
     public GameObject achievementsPrefab;
 
-    public Image @record;
+    public Image record;
 
     public Image actionTop;
     public Image actionBottom;
