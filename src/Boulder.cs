@@ -65,10 +65,8 @@ public class Boulder : MonoBehaviour
     {
         Controllers.audioController.Play("RockDestroyed");
 
-        int spawnMin = collectableMin;
-        int spawnMax = collectableMax;
         // The int Range excludes its upper bound, hence the +1 so collectableMax can be spawned.
-        int amountSpawned = Random.Range(spawnMin, spawnMax+1);
+        int amountSpawned = Random.Range(collectableMin, collectableMax+1);
         for (int i = 0; i < amountSpawned; i++)
         {
             // Pieces appear 1.5 units above the centre, spread half a unit either side, then get a

@@ -103,9 +103,7 @@ public class Campfire : MonoBehaviour
 
     void Harvest()
     {
-        int spawnMin = collectableMin;
-        int spawnMax = collectableMax;
-        int amountSpawned = Random.Range(spawnMin, spawnMax+1);
+        int amountSpawned = Random.Range(collectableMin, collectableMax+1);
         for (int i = 0; i < amountSpawned; i++)
         {
             Vector2 spawnLocation = new Vector2(this.transform.position.x + Random.Range(-0.5f, 0.5f), this.transform.position.y + 1.5f);

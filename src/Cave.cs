@@ -35,10 +35,8 @@ public class Cave : MonoBehaviour
     void Start()
     {
         spriteRenderer = GetComponent<SpriteRenderer>();
-        Color tmp = spriteRenderer.color;
         // A cave starts dimmed to 0.2 grey, keeping its alpha, until its POI is made safe.
-        tmp = new Color(0.2f, 0.2f, 0.2f, spriteRenderer.color.a);
-        spriteRenderer.color = tmp;
+        spriteRenderer.color = new Color(0.2f, 0.2f, 0.2f, spriteRenderer.color.a);
 
         StartCoroutine(WaitToDeploy());
     }
@@ -63,18 +61,18 @@ public class Cave : MonoBehaviour
                     saved = true;
                 }
 
-                Color tmp = spriteRenderer.color;
+                Color color;
                 // Full colour while safe, dimmed again once location.safe becomes null, with a
                 // short flash on each change.
                 if (location.safe != null)
                 {
-                    tmp = new Color(1f, 1f, 1f, spriteRenderer.color.a);
+                    color = new Color(1f, 1f, 1f, spriteRenderer.color.a);
                 }
                 else
                 {
-                    tmp = new Color(0.2f, 0.2f, 0.2f, spriteRenderer.color.a);
+                    color = new Color(0.2f, 0.2f, 0.2f, spriteRenderer.color.a);
                 }
-                spriteRenderer.color = tmp;
+                spriteRenderer.color = color;
 
                 StartCoroutine(Flash(2, 0.2f));
             }
@@ -98,10 +96,10 @@ public class Cave : MonoBehaviour
     {
         GameObject caveman = Instantiate(cavemanPrefab, this.transform.position, Quaternion.identity, Controllers.gameController.cavemenContainer.transform);
         caveman.transform.position = new Vector2(this.transform.position.x, this.transform.position.y + 0.6f);
-        SpriteRenderer spriteRenderer = caveman.GetComponent<SpriteRenderer>();
-        // Each new caveman draws one sorting layer above the previous one, so later cavemen are
+        SpriteRenderer cavemanSprite = caveman.GetComponent<SpriteRenderer>();
+        // Each new caveman draws one sorting order above the previous one, so later cavemen are
         // drawn in front.
-        spriteRenderer.sortingOrder = ++Controllers.gameController.cavemanCounter;
+        cavemanSprite.sortingOrder = ++Controllers.gameController.cavemanCounter;
 
         Controllers.settingsController.stats.cavemenTotal++;
 

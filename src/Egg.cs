@@ -17,7 +17,7 @@ public class Egg : MonoBehaviour {
 	/// </summary>
 	private void Update () {
 		if (rigidBody.bodyType == RigidbodyType2D.Dynamic) {
-			if (rigidBody.velocity.magnitude < 0.1f && circleCollider.IsTouchingLayers(LayerMask.GetMask(new string[] { "Land" }))) {
+			if (rigidBody.velocity.magnitude < 0.1f && circleCollider.IsTouchingLayers(LayerMask.GetMask("Land"))) {
 				rigidBody.velocity = Vector2.zero;
 				rigidBody.bodyType = RigidbodyType2D.Static;
 				transform.DORotate(Vector3.zero, 0.25f, RotateMode.Fast);

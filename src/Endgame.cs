@@ -85,8 +85,8 @@ public class Endgame : MonoBehaviour
 		statsAnimator.SetTrigger("doBounce");
 		// Waits one frame after the trigger before changing the text.
 		yield return null;
-		// If time is a float this division is exact and RoundToInt rounds it, so 150 seconds shows
-		// as 3 minutes; with integer division it would truncate first.
+		// time is a float, so the division is exact and RoundToInt rounds to the nearest minute,
+		// halves to the even one: 150 seconds shows as 2 minutes.
 		statsText.text = "It took <b>" + Mathf.RoundToInt(saveStats.time / 60) + "</b> minutes to complete your journey.\nDuring which...";
 		yield return new WaitForSeconds(4f);
 		statsAnimator.SetTrigger("doAway");
@@ -95,7 +95,7 @@ public class Endgame : MonoBehaviour
         yield return new WaitForSeconds(0.55f);
 		for (int f = 0; f < saveStats.cavemenTotal; f++) {
 			// Viewport y from 1 to 2 places each spawn up to one screen height above the top edge,
-			// so drops arrive staggered; x stays within 10% of the side edges.
+			// so drops arrive staggered; x keeps 10% away from the side edges.
 			Vector2 pos = Camera.main.ViewportToWorldPoint(new Vector2(Random.Range(0.1f, 0.9f), 1f + Random.value));
 			GameObject caveClone = Instantiate(caveman, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
 			// Horizontal push of up to 100 in a random direction, with a small upward component.
@@ -130,11 +130,11 @@ public class Endgame : MonoBehaviour
 		// Wood and stone clones get no push, so they only fall.
 		for (int i = 0; i < saveStats.trees; i++) {
 			Vector2 pos = Camera.main.ViewportToWorldPoint(new Vector2(Random.Range(0.1f, 0.9f), 1f + Random.value));
-			GameObject clone = Instantiate(wood, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
+			Instantiate(wood, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
         }
 		for (int i = 0; i < saveStats.stones; i++) {
 			Vector2 pos = Camera.main.ViewportToWorldPoint(new Vector2(Random.Range(0.1f, 0.9f), 1f + Random.value));
-			GameObject clone = Instantiate(stone, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
+			Instantiate(stone, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
         }
 		statsAnimator.SetTrigger("doBounce");
 		yield return null;
@@ -148,8 +148,8 @@ public class Endgame : MonoBehaviour
 		for (int f = 0; f < saveStats.enemiesKilled; f++) {
 			Vector2 pos = Camera.main.ViewportToWorldPoint(new Vector2(Random.Range(0.1f, 0.9f), 1f + Random.value));
 			// One random prefab per kill; enemies must not be empty.
-			GameObject caveClone = Instantiate(enemies[Random.Range(0, enemies.Length)], pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
-			caveClone.GetComponent<Rigidbody2D> ().AddForce (new Vector2 (Random.value * 100f * (Random.value < 0.5f ? -1 : 1), Random.value * 10f));
+			GameObject enemyClone = Instantiate(enemies[Random.Range(0, enemies.Length)], pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
+			enemyClone.GetComponent<Rigidbody2D> ().AddForce (new Vector2 (Random.value * 100f * (Random.value < 0.5f ? -1 : 1), Random.value * 10f));
         }
 		statsAnimator.SetTrigger("doBounce");
 		yield return null;
@@ -162,11 +162,11 @@ public class Endgame : MonoBehaviour
         yield return new WaitForSeconds(0.55f);
 		for (int i = 0; i < saveStats.food; i++) {
 			Vector2 pos = Camera.main.ViewportToWorldPoint(new Vector2(Random.Range(0.1f, 0.9f), 1f + Random.value));
-			GameObject clone = Instantiate(food, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
+			Instantiate(food, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
         }
 		for (int i = 0; i < saveStats.fruitsGiven; i++) {
 			Vector2 pos = Camera.main.ViewportToWorldPoint(new Vector2(Random.Range(0.1f, 0.9f), 1f + Random.value));
-			GameObject clone = Instantiate(fruit, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
+			Instantiate(fruit, pos, Quaternion.Euler(0f, 0f, Random.Range(0f, 360f)));
         }
 		statsAnimator.SetTrigger("doBounce");
 		yield return null;

@@ -30,10 +30,9 @@ public class Lair : MonoBehaviour {
 		gameController = Controllers.gameController;
 		spriteRenderer = GetComponent<SpriteRenderer>();
 		// Random flip so that lairs don't all face the same way.
-		spriteRenderer.flipX = Random.Range(0f,1f) < 0.5f ? true : false;
+		spriteRenderer.flipX = Random.Range(0f,1f) < 0.5f;
 
-		Color c = new Color(1, 1, 1, spriteRenderer.color.a);
-		spriteRenderer.color = c;
+		spriteRenderer.color = new Color(1, 1, 1, spriteRenderer.color.a);
 		StartCoroutine(MoveUp());
 	}
 
@@ -107,8 +106,7 @@ public class Lair : MonoBehaviour {
 	}
 
 	public GameObject DeployBoss(bool strongest = true) {
-		GameObject boss;
-		boss = Instantiate(strongest ? endBossPrefab : midBossPrefab, transform.position, Quaternion.identity, Controllers.gameController.bossesContainer.transform);
+		GameObject boss = Instantiate(strongest ? endBossPrefab : midBossPrefab, transform.position, Quaternion.identity, Controllers.gameController.bossesContainer.transform);
 		boss.transform.position = new Vector3(transform.position.x, transform.position.y + 0.6f, 0);
 		boss.GetComponent<Dinosaur>().type = (int)(strongest ? Dinosaur.DinoType.BossEnd : Dinosaur.DinoType.BossMid);
 		return boss;
@@ -116,8 +114,7 @@ public class Lair : MonoBehaviour {
 
 	GameObject GenerateEnemy(int i) {
 		if(Controllers.gameController != null) {
-			GameObject enemy;
-			enemy = Instantiate(enemies[i], transform.position, Quaternion.identity, Controllers.gameController.enemiesContainer.transform);
+			GameObject enemy = Instantiate(enemies[i], transform.position, Quaternion.identity, Controllers.gameController.enemiesContainer.transform);
 			enemy.transform.position = new Vector3(transform.position.x, transform.position.y + 0.6f, 0);
 			SpriteRenderer dinoSprite = enemy.GetComponent<SpriteRenderer>();
 			// Each new enemy gets a higher sorting order, so later spawns are drawn above earlier
@@ -157,6 +154,6 @@ public class Lair : MonoBehaviour {
 			yield return new WaitForSeconds(delay);
             spriteRenderer.color = new Color(spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, 1f);
             yield return new WaitForSeconds(delay);
-        };
+        }
     }
 }

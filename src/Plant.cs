@@ -24,7 +24,7 @@ public class Plant : MonoBehaviour
     {
         spriteRenderer = GetComponent<SpriteRenderer>();
         // A random facing gives placed plants some variety.
-        spriteRenderer.flipX = Random.Range(0f, 1f) < 0.5f ? true : false;
+        spriteRenderer.flipX = Random.Range(0f, 1f) < 0.5f;
         animator = GetComponent<Animator>();
         audioSource = GetComponent<AudioSource>();
         terrainController = Controllers.terrainController;
