@@ -20,11 +20,11 @@ public class Wood : MonoBehaviour
     public float timeHarvestMultiplier = 1.5f;
 
     
-    [Range(0.1f, 10f)]
     /// <summary>
     /// Raising fruitGeneration lengthens the time between fruits, since Grow adds at most 1 per
     /// call and Hit adds at most 0.25.
     /// </summary>
+    [Range(0.1f, 10f)]
     public float fruitGeneration = 5f;
     public float woodGeneration = 1f;
 
